@@ -185,7 +185,7 @@ namespace Utilities
 				try{
 					// The bool is stored as text through its ToString, as "True" or "False".
 					// GetBooleanRegistryValue reads it back by exact match.
-					m_oRegKey.SetValue(RegFieldName, value, RegistryValueKind.String);
+					m_oRegKey.SetValue(RegFieldName, value.ToString(), RegistryValueKind.String);
 					m_oRegKey.Flush();
 				}
                 catch (Exception e)

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Net;
 using System.Threading;
 using Utilities;
-using Obrefen_EmailAccountData;
-using Obrefen_PrintJobSettings;
+using EmailAccountDataNamespace;
+using PrintJobSettings;
 
 namespace ZenviBex
 {
@@ -691,7 +691,7 @@ namespace ZenviBex
                             m_PrintManager.PrintDocument( printJob.jobBasePath, printJob.documentName, m_sHistoryLogPath, false );
 
                             // Delete print job from Box.com
-                            m_oBoxRESTManager.Delete(printJob.jobFolderID, BoxDeleteType.folder);
+                            m_oBoxRESTManager.Delete(printJob.jobFolderID, BoxDeleteType.Folder);
                         }
                     }
                     // get sub folders failed - possibly it was deleted

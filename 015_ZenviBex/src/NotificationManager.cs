@@ -157,8 +157,8 @@ namespace ZenviBex
                     // "d3b07384-d9a0-4c9b-8f3e-1a2b3c4d5e6f"; any other text throws before the
                     // callback runs.
                     Guid oJobId = new Guid(sSendStatusTo);
-                    StatusReasonEnumList oReason = StatusReasonEnumList.NONE;
-                    StatusEnumList oStatus = StatusEnumList.FINISHED_SUCCESS;
+                    StatusReasonEnumList oReason = StatusReasonEnumList.JobCompletedSuccessfully;
+                    StatusEnumList oStatus = StatusEnumList.Success;
                     String sReason = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_SUCCESS");
                     this.m_MobilePrintUpdateStatusCallback(oJobId, oReason, oStatus, sReason);
                 }
@@ -241,8 +241,8 @@ namespace ZenviBex
                 if (this.m_MobilePrintUpdateStatusCallback != null)
                 {
                     Guid oJobId = new Guid(sSendStatusTo);
-                    StatusReasonEnumList oReason = StatusReasonEnumList.NONE;
-                    StatusEnumList oStatus = StatusEnumList.FINISHED_SUCCESS;
+                    StatusReasonEnumList oReason = StatusReasonEnumList.JobCompletedSuccessfully;
+                    StatusEnumList oStatus = StatusEnumList.Success;
                     String sReason = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_SUCCESS");
 
                     this.m_MobilePrintUpdateStatusCallback(oJobId, oReason, oStatus, sReason);
@@ -353,8 +353,8 @@ namespace ZenviBex
                     Guid oJobId = new Guid(sSendStatusTo);
                     // Mobile print reports a generic print error as an invalid document with an
                     // unknown reason. The other failures below report the job as canceled.
-                    StatusReasonEnumList oReason = StatusReasonEnumList.ERROR_UNKNOWN;
-                    StatusEnumList oStatus = StatusEnumList.FINISHED_ERROR_INVALID_DOCUMENT;
+                    StatusReasonEnumList oReason = StatusReasonEnumList.Unknown;
+                    StatusEnumList oStatus = StatusEnumList.Failed;
                     String sReason = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_ERROR");
 
                     this.m_MobilePrintUpdateStatusCallback(oJobId, oReason, oStatus, sReason);
@@ -418,8 +418,8 @@ namespace ZenviBex
                 if (this.m_MobilePrintUpdateStatusCallback != null)
                 {
                     Guid oJobId = new Guid(sSendStatusTo);
-                    StatusReasonEnumList oReason = StatusReasonEnumList.ERROR_UNKNOWN;
-                    StatusEnumList oStatus = StatusEnumList.FINISHED_ERROR_CANCELED;
+                    StatusReasonEnumList oReason = StatusReasonEnumList.Unknown;
+                    StatusEnumList oStatus = StatusEnumList.Failed;
                     String sReason = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_ERROR");
                     this.m_MobilePrintUpdateStatusCallback(oJobId, oReason, oStatus, sReason);
                 }
@@ -482,8 +482,8 @@ namespace ZenviBex
                 if (this.m_MobilePrintUpdateStatusCallback != null)
                 {
                     Guid oJobId = new Guid(sSendStatusTo);
-                    StatusReasonEnumList oReason = StatusReasonEnumList.ERROR_CANCELED;
-                    StatusEnumList oStatus = StatusEnumList.FINISHED_ERROR_CANCELED;
+                    StatusReasonEnumList oReason = StatusReasonEnumList.JobProcessingExcededAllowedTime;
+                    StatusEnumList oStatus = StatusEnumList.Failed;
                     String sReason = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_ERROR");
                     this.m_MobilePrintUpdateStatusCallback(oJobId, oReason, oStatus, sReason);
                 }
@@ -546,8 +546,8 @@ namespace ZenviBex
                 if (this.m_MobilePrintUpdateStatusCallback != null)
                 {
                     Guid oJobId = new Guid(sSendStatusTo);
-                    StatusReasonEnumList oReason = StatusReasonEnumList.NO_COMPATIBLE_APP;
-                    StatusEnumList oStatus = StatusEnumList.FINISHED_ERROR_CANCELED;
+                    StatusReasonEnumList oReason = StatusReasonEnumList.UnsupportedDocumentFormat;
+                    StatusEnumList oStatus = StatusEnumList.Failed;
                     String sReason = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_ERROR");
 
                     this.m_MobilePrintUpdateStatusCallback(oJobId, oReason, oStatus, sReason);
@@ -609,8 +609,8 @@ namespace ZenviBex
                 if (this.m_MobilePrintUpdateStatusCallback != null)
                 {
                     Guid oJobId = new Guid(sSendStatusTo);
-                    StatusReasonEnumList oReason = StatusReasonEnumList.ERROR_UNKNOWN;
-                    StatusEnumList oStatus = StatusEnumList.FINISHED_ERROR_CANCELED;
+                    StatusReasonEnumList oReason = StatusReasonEnumList.Unknown;
+                    StatusEnumList oStatus = StatusEnumList.Failed;
                     String sReason = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_ERROR");
                     this.m_MobilePrintUpdateStatusCallback(oJobId, oReason, oStatus, sReason);
                 }
@@ -673,8 +673,8 @@ namespace ZenviBex
                     Guid oJobId = new Guid(sSendStatusTo);
                     // The mobile print reason matches the no-app report, so the job status cannot
                     // tell an unsupported document apart from a missing application.
-                    StatusReasonEnumList oReason = StatusReasonEnumList.NO_COMPATIBLE_APP;
-                    StatusEnumList oStatus = StatusEnumList.FINISHED_ERROR_CANCELED;
+                    StatusReasonEnumList oReason = StatusReasonEnumList.UnsupportedDocumentFormat;
+                    StatusEnumList oStatus = StatusEnumList.Failed;
                     String sReason = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_ERROR");
 
                     this.m_MobilePrintUpdateStatusCallback(oJobId, oReason, oStatus, sReason);
@@ -736,8 +736,8 @@ namespace ZenviBex
                 if (this.m_MobilePrintUpdateStatusCallback != null)
                 {
                     Guid oJobId = new Guid(sSendStatusTo);
-                    StatusReasonEnumList oReason = StatusReasonEnumList.ERROR_UNKNOWN;
-                    StatusEnumList oStatus = StatusEnumList.FINISHED_ERROR_CANCELED;
+                    StatusReasonEnumList oReason = StatusReasonEnumList.Unknown;
+                    StatusEnumList oStatus = StatusEnumList.Failed;
                     String sReason = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_ERROR");
 
                     this.m_MobilePrintUpdateStatusCallback(oJobId, oReason, oStatus, sReason);

@@ -16,7 +16,6 @@ using StringResourceLoader;
 using Koolwired.Imap;
 using POP3 = OpenPOP.POP3;
 using MIME = OpenPOP.MIME;
-using Obrefen.PrintJobSettings;
 using PrintJobSettings;
 using EmailAccountDataNamespace;
 

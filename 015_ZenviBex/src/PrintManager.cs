@@ -165,13 +165,13 @@ namespace ZenviBex
                             PrintJobSettings.JobSettings.PrintJobSaveStates iSaveState = oJobSettings.GetSaveState();
                             switch (iSaveState)
                             {
-                                case PrintJobSettings.JobSettings.PrintJobSaveStates.BlockSave:
+                                case PrintJobSettings.JobSettings.PrintJobSaveStates.None:
                                     {
                                         PrintUsingDocNativeApp(sDestPath, sFileName, sExtension, oJobSettings);
                                         break;
                                     }
 
-                                case PrintJobSettings.JobSettings.PrintJobSaveStates.ForceAlwaysSave:
+                                case PrintJobSettings.JobSettings.PrintJobSaveStates.SaveOnly:
                                     {
                                         SaveDocument(sDestPath, sFileName, oJobSettings);
                                         m_UtilitiesManager.RemoveJobFromDisk(sDestPath);
@@ -179,7 +179,7 @@ namespace ZenviBex
                                         break;
                                     }
 
-                                case PrintJobSettings.JobSettings.PrintJobSaveStates.Normal:
+                                case PrintJobSettings.JobSettings.PrintJobSaveStates.PrintAndSave:
                                     {
                                         SaveDocument(sDestPath, sFileName, oJobSettings);
                                         PrintUsingDocNativeApp(sDestPath, sFileName, sExtension, oJobSettings);
@@ -471,7 +471,7 @@ namespace ZenviBex
 
                 }
 
-                if (oJobSettings.GetSaveState() == PrintJobSettings.JobSettings.PrintJobSaveStates.ForceAlwaysSave)
+                if (oJobSettings.GetSaveState() == PrintJobSettings.JobSettings.PrintJobSaveStates.SaveOnly)
                 {
                     NotificationManager oNotificationManager = new NotificationManager(m_oDataManager, oJobSettings);
                     if (m_oDataManager.UseBoxNet)

@@ -119,7 +119,7 @@ namespace ZenviBex
                         try {
                             // A failed launch is not recorded here; the result file or the timeout
                             // decides the outcome.
-                            Process.Start( sApp, sCommandLine );
+                            Process.Start( Type.GetType( "Mono.Runtime" ) != null ? sApp.Trim( '"' ) : sApp, sCommandLine ); // Mono refuses a quoted program name
                         } catch ( Exception ex ) {
                             ex.HelpLink = "";
                         }
@@ -138,7 +138,7 @@ namespace ZenviBex
                         while ( bRunning ) {
                             try {
                                 // Open the file and examine the contents
-                                string sTmpFile = m_OutputFilePath.Substring( m_OutputFilePath.LastIndexOf( @"\" ) );
+                                string sTmpFile = m_OutputFilePath.Substring( m_OutputFilePath.LastIndexOfAny( new char[] { '\\', '/' } ) );
                                 m_UtilitiesManager.DebugLogMessage( @"PrintThread::RunThread: Check for output file {0}", sTmpFile );
                                 // Until the application writes the file, this throws
                                 // FileNotFoundException, an IOException, which is caught below and
@@ -176,7 +176,7 @@ namespace ZenviBex
                             catch ( System.IO.IOException )
                             {
                                 // Can't access the file right now.  Try again.
-                                string sFile = m_OutputFilePath.Substring( m_OutputFilePath.LastIndexOf( @"\" ) );
+                                string sFile = m_OutputFilePath.Substring( m_OutputFilePath.LastIndexOfAny( new char[] { '\\', '/' } ) );
                                 m_UtilitiesManager.DebugLogMessage( @"PrintThread::RunThread: \r\n\tIOException = Cannot Access File {0}", sFile );
                                 if ( outFileStream != null )
                                     outFileStream.Close();

@@ -217,19 +217,19 @@ namespace ZenviBex
                         switch (dispType.ToLower())
                         {
                             case "none":
-                                return JobSettings.PrintJobSaveStates.NONE;
+                                return JobSettings.PrintJobSaveStates.None;
                             case "save-only":
-                                return JobSettings.PrintJobSaveStates.SAVE_ONLY;
+                                return JobSettings.PrintJobSaveStates.SaveOnly;
                             case "print-save":
-                                return JobSettings.PrintJobSaveStates.PRINT_SAVE;
+                                return JobSettings.PrintJobSaveStates.PrintAndSave;
                             default:
-                                return JobSettings.PrintJobSaveStates.NONE;
+                                return JobSettings.PrintJobSaveStates.None;
                         }
                     }
                 }
             }
 
-            return JobSettings.PrintJobSaveStates.NONE;
+            return JobSettings.PrintJobSaveStates.None;
         }
 
         /* This function gets the SaveLocation from the Xpif XML file if it was specified

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace DebenuPDFLibraryDLL0913
+{
+    partial class DLL
+    {
+        private List<int> shutDownList = new List<int>();
+    }
+}

@@ -157,7 +157,7 @@ namespace ZenviBex
                 {
                     // The current process has the same name, so it is skipped by id to keep the
                     // caller alive.
-                    if(eachProcess.ProcessName.Equals(sThisProcess) && (eachProcess.Id != iThisProcessID) )
+                    if(IsAgentProcess(eachProcess, sThisProcess) && (eachProcess.Id != iThisProcessID) )
                     {
                         eachProcess.Kill();
                     }
@@ -178,6 +178,23 @@ namespace ZenviBex
         }
 
 		/// <summary>
+		/// On Mono another program's ProcessName is the runtime's ("mono-sgen"); its command line
+		/// names the program it runs.
+		/// </summary>
+		private static bool IsAgentProcess(Process oProcess, string sThisProcess)
+		{
+			try
+			{
+				return oProcess.ProcessName.Equals(sThisProcess) || (Type.GetType("Mono.Runtime") != null && oProcess.ProcessName.StartsWith("mono")
+					&& File.ReadAllText("/proc/" + oProcess.Id + "/cmdline").Contains(sThisProcess + ".exe"));
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
 		/// The running process always counts itself, so more than one match means another instance
 		/// exists.
 		/// </summary>
@@ -194,7 +211,7 @@ namespace ZenviBex
 			Process[] processes = Process.GetProcesses();
 			foreach (Process eachProcess in processes)
 			{
-				if (eachProcess.ProcessName.Equals(sThisProcess))
+				if (IsAgentProcess(eachProcess, sThisProcess))
 				{
 					iExecutableFoundCount++;
 				}
@@ -225,7 +242,11 @@ namespace ZenviBex
 			if (m_bShutdown)
 			{
 				// Closing inside Load ends a duplicate instance before it shows or starts any
-				// work.
+				// work. On Mono a disabled form does not close in Load, so the process exits.
+				if (Type.GetType("Mono.Runtime") != null)
+				{
+					Environment.Exit(0);
+				}
 				Close();
 			}
 			else

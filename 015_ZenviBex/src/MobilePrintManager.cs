@@ -377,6 +377,7 @@ namespace ZenviBex
             float version = 0;
             try
             {
+                if (Type.GetType("Mono.Runtime") != null) throw new PlatformNotSupportedException(); // no COM on Mono: activation would end the process
                 Guid _Application = new Guid("000209FF-0000-0000-C000-000000000046");
                 Microsoft.Office.Interop.Word.Application objWord = (Microsoft.Office.Interop.Word.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(_Application));
 
@@ -401,6 +402,7 @@ namespace ZenviBex
             float version = 0;
             try
             {
+                if (Type.GetType("Mono.Runtime") != null) throw new PlatformNotSupportedException(); // no COM on Mono: activation would end the process
                 Guid _Application = new Guid("00024500-0000-0000-C000-000000000046");
                 Microsoft.Office.Interop.Excel.Application objExcel = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(_Application));
 
@@ -453,6 +455,7 @@ namespace ZenviBex
             {
                 bool isOpenPowerPoint = IsProcessOpen();
 
+                if (Type.GetType("Mono.Runtime") != null) throw new PlatformNotSupportedException(); // no COM on Mono: activation would end the process
                 Guid _Application = new Guid("91493441-5A91-11CF-8700-00AA0060263B");
                 Microsoft.Office.Interop.PowerPoint.Application objPowerPoint = (Microsoft.Office.Interop.PowerPoint.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(_Application));
 

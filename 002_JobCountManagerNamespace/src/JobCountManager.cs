@@ -61,7 +61,7 @@ namespace JobCountManagerNamespace
                     m_oRegKey.Flush();
                     // The key is closed on success only. If an exception is thrown above, the
                     // handle stays in m_oRegKey until the next call reassigns it.
-                    m_oRegKey.Close();
+                    CloseKey();
                 }
                 catch (Exception exReg)
                 {
@@ -104,13 +104,23 @@ namespace JobCountManagerNamespace
 
                     //Clean up
                     m_oRegKey.Flush();
-                    m_oRegKey.Close();
+                    CloseKey();
                 }
                 catch (Exception exReg)
                 {
                     exReg.HelpLink="";
                 }
             }
+        }
+
+        /// <summary>
+        /// Mono's emulated registry forgets the key for every other open handle (the settings'
+        /// own) when one handle is closed, so the key is closed on Windows only.
+        /// </summary>
+        private void CloseKey()
+        {
+            if (System.IO.Path.DirectorySeparatorChar == '\\')
+                m_oRegKey.Close();
         }
 
         public bool NoJobsPending() { 
@@ -129,7 +139,7 @@ namespace JobCountManagerNamespace
                         iCount = this.GetInt32RegistryValue(AGENT_BUSY_PRINTING_KEY);
                         if (iCount == -1) //No value exists in the registry value yet
                             iCount = 0;
-                        m_oRegKey.Close();
+                        CloseKey();
                     }
                 }
                 catch (Exception exReg)

@@ -65,8 +65,8 @@ namespace ZenviBex
                 }
             }
 
-            // Watch
-            m_Watcher.Path = m_FolderPathToWatch;
+            // Watch (GetFullPath gives Mono a path it can watch; on Windows it is the same path)
+            m_Watcher.Path = Path.GetFullPath(m_FolderPathToWatch);
 
             // Watch for changes in directory names, file names and attributes.
             m_Watcher.NotifyFilter = NotifyFilters.DirectoryName;
@@ -248,8 +248,7 @@ namespace ZenviBex
 
                                     if (JobPath != null && File.Exists(JobPath))
                                     {
-                                        int Index2 = JobPath.LastIndexOf('\\') + 1;
-                                        string FileName = JobPath.Substring(Index2);
+                                        string FileName = Path.GetFileName(JobPath);
 
                                         m_UtilitiesManager.DebugLogMessage("FolderPrintPathManager::PrintAvailableDocuments:  Job {0} Ready for Printing", FileName);
 

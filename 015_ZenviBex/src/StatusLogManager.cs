@@ -62,15 +62,17 @@ namespace ZenviBex
 
                     sReader.Close();
 
-                    // With 59 or more dividers, the text is cut to start at the third divider, so
-                    // the first two entries and anything before them are dropped.
-                    if (count > 58) // 60 is enough for one busy week
+                    // Each entry is framed by a divider on both ends, so past 58 entries (116
+                    // dividers) the text is cut to start at the fifth divider: the first two
+                    // entries and anything before them are dropped.
+                    if (count > 2 * 58) // 60 is enough for one busy week
                     {
                         int index = sText.IndexOf(sEntryDivider);
 
-                        index = sText.IndexOf(sEntryDivider, index + sEntryDivider.Length);
-
-                        index = sText.IndexOf(sEntryDivider, index + sEntryDivider.Length);
+                        for (int i = 0; i < 4; i++)
+                        {
+                            index = sText.IndexOf(sEntryDivider, index + sEntryDivider.Length);
+                        }
 
                         sText = sText.Substring(index);
                     }

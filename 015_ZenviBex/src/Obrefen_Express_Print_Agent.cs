@@ -377,6 +377,11 @@ namespace ZenviBex
 				    }
 				    else if(m_DataManager.UseMobilePrint)
 				    {
+					    if ((oDropboxManager != null) && (oDropboxManager.isWatchingFolder == true))
+					    {
+						    oDropboxManager.StopWatching();
+					    }
+
 						m_UtilitiesManager.DebugLogMessage("ZenviBex::ProcessPrintJobs: Calling PollMobilePrintForJobs");
 				    
 				        oMobilePrintManager.PollMobilePrintForJobs();

@@ -61,7 +61,7 @@ namespace JobCountManagerNamespace
                     m_oRegKey.Flush();
                     // The key is closed on success only. If an exception is thrown above, the
                     // handle stays in m_oRegKey until the next call reassigns it.
-                    m_oRegKey.Close();
+                    if (Type.GetType("Mono.Runtime") == null) m_oRegKey.Close(); // on Mono, closing it empties the settings' own handle to the key
                 }
                 catch (Exception exReg)
                 {
@@ -104,7 +104,7 @@ namespace JobCountManagerNamespace
 
                     //Clean up
                     m_oRegKey.Flush();
-                    m_oRegKey.Close();
+                    if (Type.GetType("Mono.Runtime") == null) m_oRegKey.Close();
                 }
                 catch (Exception exReg)
                 {
@@ -129,7 +129,7 @@ namespace JobCountManagerNamespace
                         iCount = this.GetInt32RegistryValue(AGENT_BUSY_PRINTING_KEY);
                         if (iCount == -1) //No value exists in the registry value yet
                             iCount = 0;
-                        m_oRegKey.Close();
+                        if (Type.GetType("Mono.Runtime") == null) m_oRegKey.Close();
                     }
                 }
                 catch (Exception exReg)

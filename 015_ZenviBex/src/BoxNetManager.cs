@@ -172,8 +172,8 @@ namespace ZenviBex
         public delegate void BoxUpdateHistoryLogDelegateMethod(String pathToHistoryLog);
 
         /// <summary>
-        /// Uploads into the print queue folder, passing the log file ID found by GetFolderIDs
-        /// (empty when none was found). Exceptions are dropped without logging.
+        /// Uploads into the print queue folder, passing the ID of the log file already there
+        /// (empty when there is none). Exceptions are dropped without logging.
         /// </summary>
         public void UpdateHistloryLog( String pathToHistoryLog )
         {
@@ -185,6 +185,8 @@ namespace ZenviBex
                     // Text after the last backslash. With no backslash, LastIndexOf gives -1, so
                     // the whole string is used.
                     String fileName = pathToHistoryLog.Substring(pathToHistoryLog.LastIndexOf("\\") + 1);
+                    // The log uploaded by the previous job is updated as a new version.
+                    m_DataManager.BoxNetLogFileID = GetFileID(m_DataManager.BoxNetPrintQueueID, fileName);
 
                     m_oBoxRESTManager.UploadFile( pathToHistoryLog, fileName, m_DataManager.BoxNetPrintQueueID, m_DataManager.BoxNetLogFileID );
                 }
@@ -290,8 +292,8 @@ namespace ZenviBex
 
                     string sURL = context.Request.RawUrl;
 
-                    // find access_code|error index
-                    int index = sURL.LastIndexOf('&');
+                    // find access_code|error index: the last parameter, after '&' or, alone, '?'
+                    int index = sURL.LastIndexOfAny(new char[] { '&', '?' });
                     int urlLen = sURL.Length;
                     String sSubstring = "";
                     while (index <= urlLen && sURL[index] != '=')
@@ -480,7 +482,7 @@ namespace ZenviBex
                             }
                         }
 
-                        if (m_DataManager.BoxNetPrintQueueID.Length == 0)
+                        if (m_DataManager.BoxNetPrintBackID.Length == 0)
                         {
                             BoxObjectInfo folder = m_oBoxRESTManager.CreateFolder("Obrefen PrintBack", "0");
 

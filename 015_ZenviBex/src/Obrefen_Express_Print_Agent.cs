@@ -365,6 +365,11 @@ namespace ZenviBex
                         {
                             m_UtilitiesManager.DebugLogMessage("ZenviBex::ProcessPrintJobs: oBoxNetManager is valid, initialized");
 
+                            // No account linked yet: the user signs in through the browser first.
+                            if (!oBoxNetManager.IsAuthenticated())
+                            {
+                                oBoxNetManager.StartAuthentication();
+                            }
                             oBoxNetManager.PollBoxNetForPrintJobs();
                         }
                         else

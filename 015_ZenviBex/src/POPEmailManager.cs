@@ -602,7 +602,7 @@ namespace ZenviBex
         /// </summary>
         private static bool IsPathInsideFolder(string folder, string path)
         {
-            string root = Path.GetFullPath(folder).TrimEnd('\\', '/') + "\\";
+            string root = Path.GetFullPath(folder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 

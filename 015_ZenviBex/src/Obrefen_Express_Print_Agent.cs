@@ -288,6 +288,7 @@ namespace ZenviBex
 			lock (m_ProcessPrintJobShutdownLock)
 			{
 				POPEmailManager oPOPEmailManager = new POPEmailManager(m_DataManager, m_UtilitiesManager, m_PrintManager);
+				IMAPEmailManager oIMAPEmailManager = new IMAPEmailManager(m_DataManager, m_UtilitiesManager, m_PrintManager);
 
                 DropBoxManager oDropboxManager = null;
                 if (DropBoxManager.isDropBoxInstalled)
@@ -399,7 +400,11 @@ namespace ZenviBex
 						{
 							m_UtilitiesManager.DebugLogMessage("ZenviBex::ProcessPrintJobs: Calling PollEmailForNewJobs");
 
-							oPOPEmailManager.PollEmailForNewJobs();
+							// POP3 is polled when IMAP could not log in.
+							if (!oIMAPEmailManager.PollEmailForNewJobs())
+							{
+								oPOPEmailManager.PollEmailForNewJobs();
+							}
 						}
 			        }
 				    

@@ -393,8 +393,8 @@ namespace ZenviBex
                         if ( bodyPart.ContentFileName.Contains(m_sPRINT_TICKET_EXTENSION) )
                         {
                             // The raw ticket saved as "<name>.ticket.tmp" is copied to
-                            // "<name>.ticket" with every byte before the first '<' in each
-                            // 4096-byte read removed. The .tmp file is left in the folder.
+                            // "<name>.ticket" without the bytes before its first '<'. The .tmp
+                            // file is left in the folder.
                             System.IO.FileStream inputStream = new System.IO.FileStream(destinationPath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                             string tFileUri = destinationPath;
 
@@ -406,17 +406,17 @@ namespace ZenviBex
 
                             int lenRead;
                             byte[] buffer = new byte[4096];
+                            bool bXmlFound = false;
 
                             while ((lenRead = inputStream.Read(buffer, 0, 4096)) > 0)
                             {
                                 int pos = 0;
 
-                                // This scan runs on every chunk, not only the first. A chunk with
-                                // no '<' in its read bytes keeps scanning past lenRead.
-                                while (buffer[pos] != Convert.ToByte('<') )
+                                while (!bXmlFound && pos < lenRead && buffer[pos] != Convert.ToByte('<') )
                                 {
                                     ++pos;
                                 }
+                                bXmlFound = pos < lenRead;
 
                                 outputStream.Write(buffer, pos, lenRead - pos);
                             }

@@ -60,6 +60,12 @@ namespace SMTPClient
 		/// <param name="oUserToken">User defined object that is transmitted to the event handler asynchronously</param>
 		public void SendEmail(string sPassword, string sFrom, string sTo, string sSubject, string sBody, object oUserToken = null)
 		{
+			// A job resubmitted at start has no reply address: there is no one to tell.
+			if (String.IsNullOrEmpty(sTo))
+			{
+				return;
+			}
+
 			bool bTryAgain = true;
 			int iTryCount = 0;
 
@@ -78,8 +84,8 @@ namespace SMTPClient
 
 				// Set up the addresses we are going to send from and to
 				System.Net.Mail.MailAddress oFrom = new System.Net.Mail.MailAddress(sFrom);
-				// MailAddress throws on a malformed or empty address; this happens outside the
-				// try, so it reaches the caller immediately without retrying.
+				// MailAddress throws on a malformed address; this happens outside the try, so it
+				// reaches the caller immediately without retrying.
 				System.Net.Mail.MailAddress oTo = new System.Net.Mail.MailAddress(sTo);
 
 				// Create the message and populate the required fields

@@ -62,7 +62,7 @@ namespace ZenviBex
             try
             {
                 System.Reflection.Assembly objAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-                m_sInstallPath = System.IO.Path.GetDirectoryName(objAssembly.Location) + "\\";
+                m_sInstallPath = System.IO.Path.GetDirectoryName(objAssembly.Location) + System.IO.Path.DirectorySeparatorChar;    // Mono runs a program named with a backslash from the wrong folder
             }
             catch (Exception err)
             {
@@ -159,6 +159,7 @@ namespace ZenviBex
                             oJobSettings.SetHeldDateTime(sHeldDateTime);
 
                             m_oHoldPrintManager.AddJobToHeldJobsFile(oJobSettings);
+                            m_oDataManager.DecrementJobCount();     // counted again when released
                         }
                         else
                         {
@@ -515,6 +516,7 @@ namespace ZenviBex
                     if (oResp != null)
                     {
                         String sResponseUri = oResp.ResponseUri.ToString();
+                        oResp.Close();      // an open response holds one of the host's two connections
                         String[] saSplitString = sResponseUri.Split('/');
                         sFileName = saSplitString[saSplitString.Length - 1];
 
@@ -541,11 +543,13 @@ namespace ZenviBex
                 else
                 {
                     m_UtilitiesManager.RemoveJobFromDisk(sDestPath);
+                    m_oDataManager.DecrementJobCount();
                 }
             }
             else
             {
                 m_UtilitiesManager.RemoveJobFromDisk(sDestPath);
+                m_oDataManager.DecrementJobCount();
             }
 
             return;

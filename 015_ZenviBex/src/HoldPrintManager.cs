@@ -45,7 +45,8 @@ namespace ZenviBex
 
         public string GetDirectoryToWatch()
         {
-            return m_oDataManager.PrintJobPath;
+            // GetFullPath gives Mono a path its watchers can watch; on Windows it is the same path.
+            return Path.GetFullPath(m_oDataManager.PrintJobPath);
         }
 
         public void AddJobToHeldJobsFile(JobSettings oJob)

@@ -244,6 +244,13 @@ namespace ZenviBex
             m_oHeldJobsFileWatcher.Changed += FileEventRaised;
             m_oHeldJobsFileWatcher.Created += FileEventRaised;
             m_oHeldJobsFileWatcher.Deleted += FileEventRaised;
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                // Mono's tray icon and balloon hang when shown from the watcher's threads, so the
+                // events come on this form's thread.
+                this.CreateHandle();
+                m_oHeldJobsFileWatcher.SynchronizingObject = this;
+            }
             m_oHeldJobsFileWatcher.EnableRaisingEvents = true;
         }
 
@@ -289,8 +296,9 @@ namespace ZenviBex
                     {
                         this.notifyIcon1.Visible = true;
                         // The argument is a timeout in milliseconds, and Windows applies its own
-                        // minimum display time, so the tip does not vanish after 7 ms.
-                        this.notifyIcon1.ShowBalloonTip(7);
+                        // minimum display time, so the tip does not vanish after 7 ms. Mono has no
+                        // minimum, so there it is given Windows' 10 s.
+                        this.notifyIcon1.ShowBalloonTip(Type.GetType("Mono.Runtime") != null ? 10000 : 7);
                         break;
                     }
                 case WatcherChangeTypes.Deleted:
@@ -304,7 +312,7 @@ namespace ZenviBex
                         // alerts the user again.
                         LoadJobsFromFile();
                         this.notifyIcon1.Visible = true;
-                        this.notifyIcon1.ShowBalloonTip(7);
+                        this.notifyIcon1.ShowBalloonTip(Type.GetType("Mono.Runtime") != null ? 10000 : 7);
                         break;
                     }
                 default:

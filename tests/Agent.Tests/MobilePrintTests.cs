@@ -152,6 +152,35 @@ namespace AgentTests
             Assert.False(string.IsNullOrEmpty((string)update["Message"]));
         }
 
+        [Fact]
+        public void DocumentNoProgramOpensIsSentBackAsUnsupported()
+        {
+            SafeDataManager settings;
+            MobilePrintManager manager = SignedInAndRegistered(out settings);
+            string command = Queue(settings.MobilePrintRegistrationID, "deck.docx", Docx, new byte[] { 1 }, SaveOnlyTicket());
+            string job = "/tmp/mobile-noapp-" + Guid.NewGuid().ToString("N");
+            Directory.CreateDirectory(job);
+            File.WriteAllText(job + "/deck.docx", "deck");
+            // The printer program answers that no program opens the document.
+            DocumentNativeApplicationInfo[] programs = new DocumentNativeApplicationInfo[1];
+            programs[0].Application = "\"" + PrintingTests.PrinterFolder() + "/Obrefen_Word_Printer.exe\"";
+            programs[0].CommandLine = "\"" + job + "/deck.docx\" noapp";
+            programs[0].Copies = 1;
+            programs[0].WaitForResponse = true;
+            programs[0].Timeout = 10000;
+            PrintJobSettings.JobSettings jobSettings = new PrintJobSettings.JobSettings();
+            jobSettings.SetReplyToAddress(command);
+            PrintThread thread = new PrintThread(settings, 1, programs, job, "deck.docx", new object(), jobSettings);
+            thread.SetMobilePrintUpdateStatusCallback(manager.UpdateStatus);
+            settings.IncrementJobCount();
+
+            thread.RunThread();
+
+            JToken update = State()["status_updates"].Single(u => (string)u["CommandId"] == command);
+            Assert.Equal("Failed", (string)update["Status"]);
+            Assert.Equal("UnsupportedDocumentFormat", (string)update["Reason"]);
+        }
+
         [Theory]
         [InlineData("nobody@print.example", "agent-pass")]
         [InlineData(AgentAccount, "wrong-pass")]

@@ -56,7 +56,7 @@ namespace AgentTests
         /// The folder of the printer programs PrintManager starts: the test's printer under the
         /// Word printer's name, built once with mcs.
         /// </summary>
-        private static string PrinterFolder()
+        internal static string PrinterFolder()
         {
             if (s_PrinterFolder == null)
             {

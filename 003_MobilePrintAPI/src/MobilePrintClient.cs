@@ -1149,7 +1149,8 @@ namespace MobilePrintAPI
                         else if (response.StatusCode == HttpStatusCode.OK)
                         {
                             // set the server URL to the selected one
-                            if (tryAltService)
+                            // Without a secondary URL the retry went to the primary one.
+                            if (tryAltService && !String.IsNullOrEmpty(SessionAuthenticationResult.SecondaryURL))
                             {
                                 m_sHomeWorkerURL = SessionAuthenticationResult.SecondaryURL;
                             }

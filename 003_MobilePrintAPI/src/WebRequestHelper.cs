@@ -28,19 +28,19 @@ namespace MobilePrintAPI
             request.Method = "POST";
             request.KeepAlive = false;
             request.ContentLength = 0;
-            // The header declares UTF-16, while the body below is encoded as ASCII.
-            request.ContentType = "application/json; charset=UTF-16";
+            request.ContentType = "application/json; charset=UTF-8";
 
             if (obj != null)
             {
-                // ASCII encoding turns each non-ASCII character in the JSON into '?'.
-                byte[] buffer = System.Text.Encoding.ASCII.GetBytes(JsonConvert.SerializeObject(obj));
+                byte[] buffer = System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(obj));
                 // Length must be set before GetRequestStream, because the request cannot be
                 // changed once the stream is open.
                 request.ContentLength = buffer.Length;
-                Stream stream = request.GetRequestStream();
-                stream.Write(buffer, 0, buffer.Length);
-                stream.Close();
+                using (Stream stream = request.GetRequestStream())
+                {
+                    stream.Write(buffer, 0, buffer.Length);
+                    stream.Close();
+                }
             }
             // GetResponse throws WebException for non-success status codes, so error bodies are
             // reached only through the exception's Response.

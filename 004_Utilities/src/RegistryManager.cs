@@ -104,9 +104,9 @@ namespace Utilities
 				try{
 					stringvar = (string)m_oRegKey.GetValue(RegFieldName);
 
-					// A missing value makes stringvar null, so this throws and the exception is
-					// rethrown. Any text other than exactly "True" reads as false.
-					if (stringvar.Equals("True"))
+					// A missing value makes stringvar null and reads as false, as does any text
+					// other than exactly "True".
+					if ("True".Equals(stringvar))
 					{
 						BoolRegVal = true;
 					}

@@ -12,14 +12,9 @@ namespace AutomationOutput
         {
             if (filePath != null && filePath.Length > 0)
             {
-                // Splits on every '.', so only the part before the first dot is kept:
-                // "C:\runs\a.b\job.xml" gives "C:\runs\a" and the status lands in "C:\runs\a.out",
-                // not beside the job file.
-                char[] splitArray = new char[1];
-                splitArray[0] = '.';
-                string[] tempnamesplit = filePath.Split(splitArray);
-                string outputFileName = tempnamesplit[0];
-                string otext = outputFileName + ".out";
+                // Only the extension is replaced: "C:\runs\a.b\job.xml" gives "C:\runs\a.b\job.out",
+                // beside the job file.
+                string otext = Path.ChangeExtension(filePath, ".out");
                 // FileMode.Create truncates an existing .out file, so each run starts empty. A
                 // null or empty path leaves the stream null and every write below does nothing.
                 m_OutputFile = new FileStream(otext, FileMode.Create);

@@ -113,10 +113,20 @@ namespace JALLAVIK_Excel_Print
             excelApp.Visible = false;
             
             // Open our Excel document
-            ExcelDocument = excelApp.Workbooks.Open(m_FilePath, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing);
+            try
+            {
+                ExcelDocument = excelApp.Workbooks.Open(m_FilePath, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing);
+            }
+            catch (Exception ex)
+            {
+                ex.HelpLink = "";   // reported below as an open failure
+            }
 
             if (ExcelDocument == null)
             {
+                // Excel is quit, so a retry does not leave another instance running.
+                excelApp.Quit();
+                Marshal.FinalReleaseComObject(excelApp);
                 throw (new ApplicationException("Open Failed"));
             }
             
@@ -156,8 +166,8 @@ namespace JALLAVIK_Excel_Print
                 bRet = false;
             }
 
-            // Passing true saves any changes to the workbook on close.
-            ExcelDocument.Close(true, null, null);
+            // Passing false closes the workbook without saving it: printing leaves the file as it was.
+            ExcelDocument.Close(false, null, null);
 
             excelApp.Quit();
             

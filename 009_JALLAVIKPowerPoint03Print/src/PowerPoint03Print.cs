@@ -96,10 +96,22 @@ namespace JALLAVIK_PowerPoint03_Print
 
 			oApp.WindowState = PpWindowState.ppWindowMinimized;
 
-			oPresentation = oApp.Presentations.Open(m_FilePath, OpenReadOnly, ReadPassword, WriteResPassword);
+			try
+			{
+				oPresentation = oApp.Presentations.Open(m_FilePath, OpenReadOnly, ReadPassword, WriteResPassword);
+			}
+			catch (Exception e)
+			{
+				e.HelpLink = "";	// reported below as an open failure
+			}
 
 			if (oPresentation == null)
+			{
+				// PowerPoint is quit, so a retry does not leave another instance running.
+				oApp.Quit();
+				System.Runtime.InteropServices.Marshal.FinalReleaseComObject(oApp);
 				throw new ApplicationException("Open Failed");
+			}
 
 			int  FromPage  = -1;
 			int  ToPage    = -1;

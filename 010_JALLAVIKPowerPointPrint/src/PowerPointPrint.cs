@@ -128,10 +128,24 @@ namespace JALLAVIK_PowerPoint_Print
             }
 
             // Open document in PowerPoint
-            Presentation PoweruPointDocument = thisApp.Presentations.Open(
-            m_FilePath, titlesIncluded, MSO_FALSE, MSO_FALSE);
+            Presentation PoweruPointDocument = null;
+            try
+            {
+                PoweruPointDocument = thisApp.Presentations.Open(
+                m_FilePath, titlesIncluded, MSO_FALSE, MSO_FALSE);
+            }
+            catch (System.Exception ex)
+            {
+                ex.HelpLink = "";   // reported below as an open failure
+            }
             if (PoweruPointDocument == null)
             {
+                // An instance started here is quit, so a retry does not find it open.
+                if (!is_open)
+                {
+                    thisApp.Quit();
+                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(thisApp);
+                }
                 // This message text is what the load handler matches to report an open failure.
                 throw new System.ApplicationException("Open Failed");
             }

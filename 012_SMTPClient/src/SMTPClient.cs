@@ -118,9 +118,10 @@ namespace SMTPClient
 				}
 				finally
 				{
-					// The message is rebuilt every attempt, so disposing here each pass releases
-					// it whether Send succeeded or threw.
+					// The message and client are rebuilt every attempt, so disposing here each pass
+					// releases them whether Send succeeded or threw.
 					message.Dispose();
+					myClient.Dispose();
 				}
 			}
 		}

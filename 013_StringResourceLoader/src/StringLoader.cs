@@ -32,11 +32,12 @@ namespace StringResourceLoader
             }
             catch (System.Exception ex)
             {
-                // Any load failure leaves the resource manager null, so the GetString overloads
-                // will then throw NullReferenceException.
+                // A load failure reaches the caller here, not as a NullReferenceException in a
+                // later GetString.
                 ex.HelpLink = "";
                 m_oResourceManager = null;
                 m_oCulterInfo = null;
+                throw;
             }
         }
         /// <summary>
@@ -99,6 +100,12 @@ namespace StringResourceLoader
             // The file name here is fixed rather than taken from the assembly name computed just
             // above.
             string sResourcePath = sAssemblyPath + @"\" + sCulture + @"\" + "EvnoVia" + ".resources.dll";
+            if (!File.Exists(sResourcePath))
+            {
+                // No strings for this language: the English ones are used.
+                sCulture = "en";
+                sResourcePath = sAssemblyPath + @"\" + sCulture + @"\" + "EvnoVia" + ".resources.dll";
+            }
             try
             {
                 string sNamespace = this.GetType().Namespace;

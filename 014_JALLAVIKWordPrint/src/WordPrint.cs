@@ -110,13 +110,23 @@ namespace JALLAVIK_Word_Print
 			object optional = System.Reflection.Missing.Value;
 			object FileInput = m_FilePath;
 			object readOnly = true;
-			oWordDoc = oWord.Documents.Open(ref FileInput,
-                ref missing, ref readOnly, ref missing, ref missing, ref missing, ref missing,
-                ref missing, ref missing, ref missing, ref missing, ref missing, ref missing,
-                ref missing, ref missing, ref missing);
+			try
+			{
+				oWordDoc = oWord.Documents.Open(ref FileInput,
+                    ref missing, ref readOnly, ref missing, ref missing, ref missing, ref missing,
+                    ref missing, ref missing, ref missing, ref missing, ref missing, ref missing,
+                    ref missing, ref missing, ref missing);
+			}
+			catch (Exception ex)
+			{
+				ex.HelpLink = "";	// reported below as an open failure
+			}
 
 			if (oWordDoc == null)
 			{
+				// Word is quit, so a retry does not leave another instance running.
+				((Microsoft.Office.Interop.Word._Application)oWord).Quit(ref missing, ref missing, ref missing);
+				Marshal.FinalReleaseComObject(oWord);
                 throw new System.ApplicationException("Open Failed");
 			}
 
@@ -148,7 +158,7 @@ namespace JALLAVIK_Word_Print
                 object oPages = "";
                 object oPageType = WdPrintOutPages.wdPrintAllPages;
                 object collate = false;
-                object activePrinter = true;
+                object activePrinter = System.Type.Missing;
                 object printToFile = System.Type.Missing;
                 object pageScaling = false;
                 object manualDuplex = System.Type.Missing;
@@ -192,7 +202,7 @@ namespace JALLAVIK_Word_Print
         /// Returns false at the first section whose margins are below the default printer's hard
         /// margins. A document with no sections passes. The right margin is compared with the left
         /// minimum and the bottom margin with the top minimum. For example, a left margin of 18
-        /// fails against a HardMarginX of 25.
+        /// points (25 hundredths of an inch) fails against a HardMarginX of 30.
         /// </summary>
         private bool CheckMargins(Microsoft.Office.Interop.Word.Document oWordDoc)
         {
@@ -201,12 +211,13 @@ namespace JALLAVIK_Word_Print
             PageSettings settings = new PageSettings(set);
             foreach (Microsoft.Office.Interop.Word.Section sec in oWordDoc.Sections)
             {
-                float topMargin = sec.PageSetup.TopMargin;
-                float bottomMargin = sec.PageSetup.BottomMargin;
-                float leftMargin = sec.PageSetup.LeftMargin;
-                float rightMargin = sec.PageSetup.RightMargin;
+                // Word gives points (1/72 inch); the printer settings take hundredths of an inch.
+                float topMargin = sec.PageSetup.TopMargin * 100 / 72;
+                float bottomMargin = sec.PageSetup.BottomMargin * 100 / 72;
+                float leftMargin = sec.PageSetup.LeftMargin * 100 / 72;
+                float rightMargin = sec.PageSetup.RightMargin * 100 / 72;
                 settings.PaperSize = new PaperSize("Temp",
-                    (int)(sec.PageSetup.PageWidth), (int)(sec.PageSetup.PageHeight));
+                    (int)(sec.PageSetup.PageWidth * 100 / 72), (int)(sec.PageSetup.PageHeight * 100 / 72));
                 float leftMin = settings.HardMarginX;
                 float topMin = settings.HardMarginY;
                 if (leftMargin < leftMin || rightMargin < leftMin ||

@@ -296,20 +296,20 @@ namespace ZenviBex
                     int index = sURL.LastIndexOfAny(new char[] { '&', '?' });
                     int urlLen = sURL.Length;
                     String sSubstring = "";
-                    while (index <= urlLen && sURL[index] != '=')
+                    while (index >= 0 && index < urlLen && sURL[index] != '=')
                     {
                         sSubstring += sURL[index];
                         index++;
                     }
 
-                    if (index <= urlLen && sSubstring.Contains("code"))
+                    if (index < urlLen && sSubstring.Contains("code"))
                     {
                         string accessCode = sURL.Substring(index + 1);
                         // Both a code and an error value land in BoxNetAuthCode; IsAccessDenied
                         // tells them apart later.
                         m_DataManager.BoxNetAuthCode = accessCode;
                     }
-                    else if (index <= urlLen && sSubstring.Contains("error"))
+                    else if (index < urlLen && sSubstring.Contains("error"))
                     {
                         string accessCode = sURL.Substring(index + 1);
                         m_DataManager.BoxNetAuthCode = accessCode;
@@ -673,6 +673,7 @@ namespace ZenviBex
                                 }
 
                             } while (result == HttpStatusCode.NotFound && retries > 0);
+                            HttpStatusCode documentResult = result;
 
                             retries = 4;
                             do
@@ -686,14 +687,22 @@ namespace ZenviBex
                             }
                             while (result == HttpStatusCode.NotFound && retries > 0);
 
-                            // The callbacks are set before PrintDocument so the print manager can
-                            // upload this job's copies and history.
-                            m_PrintManager.SetBoxNetHistoryLogCallback( new BoxUpdateHistoryLogDelegateMethod(UpdateHistloryLog) );
-                            m_PrintManager.SetBoxNetCopyDocumentsCallback (new BoxCopyDocumentsDelegateMethod(CopyDocumentToBox));
-                            m_PrintManager.PrintDocument( printJob.jobBasePath, printJob.documentName, m_sHistoryLogPath, false );
+                            // A job whose files did not both arrive stays on Box for a later poll.
+                            if (documentResult != HttpStatusCode.OK || result != HttpStatusCode.OK)
+                            {
+                                m_UtilitiesManager.RemoveJobFromDisk(printJob.jobBasePath);
+                            }
+                            else
+                            {
+                                // The callbacks are set before PrintDocument so the print manager can
+                                // upload this job's copies and history.
+                                m_PrintManager.SetBoxNetHistoryLogCallback( new BoxUpdateHistoryLogDelegateMethod(UpdateHistloryLog) );
+                                m_PrintManager.SetBoxNetCopyDocumentsCallback (new BoxCopyDocumentsDelegateMethod(CopyDocumentToBox));
+                                m_PrintManager.PrintDocument( printJob.jobBasePath, printJob.documentName, m_sHistoryLogPath, false );
 
-                            // Delete print job from Box.com
-                            m_oBoxRESTManager.Delete(printJob.jobFolderID, BoxDeleteType.Folder);
+                                // Delete print job from Box.com
+                                m_oBoxRESTManager.Delete(printJob.jobFolderID, BoxDeleteType.Folder);
+                            }
                         }
                     }
                     // get sub folders failed - possibly it was deleted

@@ -44,8 +44,8 @@ namespace ZenviBex
 
         /// <summary>
         /// Polls once a second for up to 120 s and stops early once the process is gone. It then
-        /// closes the listener and calls FinishAuthentication. If browserPath is null,
-        /// Process.Start throws and neither step runs.
+        /// closes the listener and calls FinishAuthentication, also when browserPath is null and
+        /// Process.Start throws.
         /// </summary>
         public void OpenUrl(String url)
         {
@@ -85,6 +85,9 @@ namespace ZenviBex
             catch (Exception e)
             {
                 e.HelpLink = "";
+                // No browser, or one that ended before it was killed: the sign-in still ends.
+                BoxNetManager.AbortListener();
+                m_oBoxNetManager.FinishAuthentication();
             }
         }
 

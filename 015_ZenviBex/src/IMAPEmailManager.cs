@@ -236,6 +236,8 @@ namespace ZenviBex
                             msg = ImapComm.FetchBodyStructure(msg);
                             uniqueFolderPath = m_PrintAttachmentPath + "\\" + System.Guid.NewGuid().ToString();
 
+                            bool bSaved = true;
+
                             // fetch the email body content using the body structure (it does not fetch all the attachments at once)
                             for (int j = 0; j < msg.BodyParts.Count; j++)
                             {
@@ -265,17 +267,20 @@ namespace ZenviBex
                                         // Wow  ...  *Big* tradeoff: Direct save vs. User encoded buffer.  This took forever to "fix" and prevent the content from 
                                         //      writing out as Base64 encoded text strings for Edge 24Bit.
                                         
-                                        if (bodyPart.ContentEncoding == BodyPartEncoding.BASE64)
+                                        using (toDOS)
                                         {
-                                            String strBase64 = bodyPart.Data;
-                                            Byte[] charData = System.Convert.FromBase64String(strBase64);
-                                            toDOS.Write(charData, 0, charData.Length);
+                                            if (bodyPart.ContentEncoding == BodyPartEncoding.BASE64)
+                                            {
+                                                String strBase64 = bodyPart.Data;
+                                                Byte[] charData = System.Convert.FromBase64String(strBase64);
+                                                toDOS.Write(charData, 0, charData.Length);
+                                                toDOS.Close();
+                                            }
+                                            else
+                                            {
+                                            toDOS.Write(bodyPart.DataBinary, 0, bodyPart.DataBinary.Length);
                                             toDOS.Close();
-                                        }
-                                        else
-                                        {
-                                        toDOS.Write(bodyPart.DataBinary, 0, bodyPart.DataBinary.Length);
-                                        toDOS.Close();
+                                            }
                                         }
                                         // Here the submitted name is the last non-ticket
                                         // attachment. This differs from POP3, which derives the
@@ -288,8 +293,16 @@ namespace ZenviBex
                                     catch (Exception e)
                                     {
                                         m_UtilitiesManager.DebugLogMessage("IMAPEmailManager::PollEmailForNewJobs: Exception: {0}", e.ToString());
+                                        bSaved = false;
                                     }
                                 }
+                            }
+
+                            // A message whose attachments could not all be saved is not printed and stays in the mailbox.
+                            if (!bSaved)
+                            {
+                                m_UtilitiesManager.RemoveJobFromDisk(uniqueFolderPath);
+                                continue;
                             }
 
                             if (sFilename != null)

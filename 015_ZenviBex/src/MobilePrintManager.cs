@@ -304,9 +304,11 @@ namespace ZenviBex
                 case "application/pdf":
                     fileExtension = ".pdf";
                     break;
+                case "application/jpg":
                 case "image/jpeg":
                     fileExtension = ".jpg";
                     break;
+                case "application/png":
                 case "image/png":
                     fileExtension = ".png";
                     break;
@@ -331,7 +333,7 @@ namespace ZenviBex
             {
                 char[] delimiter = { '.' };
                 string[] splitName = fileNameWithExtension.Split(delimiter);
-                string fileName = splitName[0];
+                string fileName = String.Join(".", splitName, 0, Math.Max(1, splitName.Length - 1));
                 return fileName.ToLower();
             }
             catch (Exception e)
@@ -383,7 +385,7 @@ namespace ZenviBex
 
                 objWord.Visible = false;
 
-                version = float.Parse(objWord.Version.ToString());
+                version = float.Parse(objWord.Version.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                 ((Microsoft.Office.Interop.Word._Application)objWord).Quit(ref oMissing, ref oMissing, ref oMissing);
             }
             catch (Exception e)
@@ -408,7 +410,7 @@ namespace ZenviBex
 
                 objExcel.Visible = false;
 
-                version = float.Parse(objExcel.Version.ToString());
+                version = float.Parse(objExcel.Version.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                 objExcel.Quit();
             }
             catch (Exception e)
@@ -464,7 +466,7 @@ namespace ZenviBex
                     objPowerPoint.WindowState = Microsoft.Office.Interop.PowerPoint.PpWindowState.ppWindowMinimized;
                 }
 
-                version = float.Parse(objPowerPoint.Version.ToString());
+                version = float.Parse(objPowerPoint.Version.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                 objPowerPoint.Quit();
             }
             catch (Exception e)

@@ -408,21 +408,25 @@ namespace ZenviBex
                             byte[] buffer = new byte[4096];
                             bool bXmlFound = false;
 
-                            while ((lenRead = inputStream.Read(buffer, 0, 4096)) > 0)
+                            using (inputStream)
+                            using (outputStream)
                             {
-                                int pos = 0;
-
-                                while (!bXmlFound && pos < lenRead && buffer[pos] != Convert.ToByte('<') )
+                                while ((lenRead = inputStream.Read(buffer, 0, 4096)) > 0)
                                 {
-                                    ++pos;
+                                    int pos = 0;
+
+                                    while (!bXmlFound && pos < lenRead && buffer[pos] != Convert.ToByte('<') )
+                                    {
+                                        ++pos;
+                                    }
+                                    bXmlFound = pos < lenRead;
+
+                                    outputStream.Write(buffer, pos, lenRead - pos);
                                 }
-                                bXmlFound = pos < lenRead;
 
-                                outputStream.Write(buffer, pos, lenRead - pos);
+                                inputStream.Close();
+                                outputStream.Close();
                             }
-
-                            inputStream.Close();
-                            outputStream.Close();
                         }                                              
                     }
 
@@ -528,6 +532,7 @@ namespace ZenviBex
                     {
                         m_DataManager.TrackingDate = sIncomingMessageDateTime.ToString();
                     }
+                    sLastProcessDateTime = sIncomingMessageDateTime;    // an older message of the batch leaves it
 
                     m_UtilitiesManager.DebugLogMessage("POPEmailManager::PollEmailForNewJobs(): Updating tracking date to {0}", m_DataManager.TrackingDate.ToString());                    
                 }
@@ -581,6 +586,7 @@ namespace ZenviBex
                     
                     if(OpenHostConnection(m_EmailPOP3Hosts[j], m_EmailPOP3Ports[j], m_EmailPOP3SSLs[j], sEmailAddress,sUserPassword) == true)
                     {
+                        popClient.Disconnect();     // only the login was to be checked
                         if (m_UtilitiesManager != null)
                         {
                             m_UtilitiesManager.DebugLogMessage("POPEmailManager::ValidateEmailData(): Exited:  True");

@@ -120,6 +120,7 @@ namespace ZenviBex
                     m_UtilitiesManager.DebugLogMessage("PrintManager::PrintDocument: SendPrintErrorNotification; sFileName = {0}, sSendStatusTo = {1}", sFileName, sSendStatusTo);
                     oNotificationManager.SendPrintErrorNotification(sFileName, sSendStatusTo);
                     Boolean bRetry = true;
+                    int iRetries = 10;
                     while (bRetry)
                     {
                         try
@@ -130,6 +131,7 @@ namespace ZenviBex
                         catch (Exception err)
                         {
                             err.HelpLink = "";
+                            bRetry = Directory.Exists(sDestPath) && --iRetries > 0;    // a missing or locked folder ends the wait
                             Thread.Sleep(1000);     // let any outstanding threads finish
                         }
                     }
@@ -510,6 +512,10 @@ namespace ZenviBex
                 try
                 {
                     Uri myUri = new Uri(sURL);
+                    if (myUri.Scheme != Uri.UriSchemeHttp && myUri.Scheme != Uri.UriSchemeHttps)
+                    {
+                        throw new NotSupportedException("A link must be an http or https address");
+                    }
                     WebRequest oReq = WebRequest.CreateDefault(myUri);
                     WebResponse oResp = oReq.GetResponse();
 
@@ -520,8 +526,10 @@ namespace ZenviBex
                         String[] saSplitString = sResponseUri.Split('/');
                         sFileName = saSplitString[saSplitString.Length - 1];
 
-                        WebClient oClient = new WebClient();
-                        oClient.DownloadFile(sURL, sDestPath + "\\" + sFileName);
+                        using (WebClient oClient = new WebClient())
+                        {
+                            oClient.DownloadFile(sURL, sDestPath + "\\" + sFileName);
+                        }
                         
                        
                     }

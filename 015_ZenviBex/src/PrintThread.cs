@@ -58,14 +58,12 @@ namespace ZenviBex
 
             // Change job file extension from the file extension to ".out"
             char[] sep = { '.' };
-            // Only the text before the first '.' of the whole path is kept. Example: destPath
+            // Only the extension is replaced, as AutomationOutput.OutputFile does. Example: destPath
             // "C:\jobs\42" and fileName "doc.pdf" give m_FilePath "C:\jobs\42\doc.pdf" and
             // m_OutputFilePath "C:\jobs\42\doc.out".
-            string[] sFilePathParts = m_FilePath.Split( sep );
-            String sFilePath = sFilePathParts[0];
-            m_OutputFilePath = sFilePath + m_sOUTFILE_EXTENSION;
+            m_OutputFilePath = Path.ChangeExtension( m_FilePath, m_sOUTFILE_EXTENSION );
 
-            sFilePathParts = fileName.Split( sep ); //extract only the first part of the submitted files name
+            string[] sFilePathParts = fileName.Split( sep ); //extract only the first part of the submitted files name
             // Example: "doc.pdf" gives "\doc.log", written under the fixed log directory.
             string sLogFileName = "\\" + sFilePathParts[0] + m_sLOGFILE_EXTENSION;
 
@@ -117,11 +115,13 @@ namespace ZenviBex
                         m_UtilitiesManager.DebugLogMessage(@"PrintThread::RunThread: Calling App = {0}", sApp);
                         m_UtilitiesManager.DebugLogMessage(@"PrintThread::RunThread:     with Params =  {0}", sCommandLine);
                         try {
-                            // A failed launch is not recorded here; the result file or the timeout
-                            // decides the outcome.
+                            // For an application that writes a result file, the file or the
+                            // timeout decides the outcome of a failed launch.
                             Process.Start( Type.GetType( "Mono.Runtime" ) != null ? sApp.Trim( '"' ) : sApp, sCommandLine ); // Mono refuses a quoted program name
                         } catch ( Exception ex ) {
                             ex.HelpLink = "";
+                            if ( !m_DocNativeAppInfo[ i ].WaitForResponse )
+                                continue;   // a copy whose application did not start is not printed
                         }
 
                         // Timeout is in milliseconds and restarts for every copy.
@@ -129,7 +129,7 @@ namespace ZenviBex
 
                         Boolean bRunning = m_DocNativeAppInfo[i].WaitForResponse;
                         // Applications that give no result file count as printed after a one
-                        // second pause.
+                        // second pause, once started.
                         if ( !bRunning ) {
                             nNumSuccess++;
                             Thread.Sleep( 1000 );
@@ -159,6 +159,7 @@ namespace ZenviBex
                                 // Handle RESULT field in output file
                                 if ( sArgs[ 0 ].Equals( m_sOUTFILE_STATUS_SUCCESS ) ) {
                                     nNumSuccess++;
+                                    File.Delete( m_OutputFilePath );    // the next copy waits for its own result
                                     bRunning = false;                                        
                                     continue;
                                 }

@@ -37,8 +37,8 @@ namespace ZenviBex
             // ticket.
             m_oXMLDoc.XmlResolver = null;
             JobSettings oJobSettings = null;
-            // Any exception is swallowed. The result is null only if the failure happens before
-            // JobSettings is created; a later failure returns a partly filled object.
+            // Any exception makes the result null, so a ticket that cannot be read is never
+            // taken with only part of its settings.
             try {
                 m_oXMLDoc.Load(m_sXMLFile);
                 // The indexer returns the first child element of that name, or null. A null here
@@ -58,6 +58,7 @@ namespace ZenviBex
                 oJobSettings.SetSaveLocations( GetSaveLocations() );
             } catch ( Exception ex ) {
                 ex.HelpLink = "";
+                oJobSettings = null;
             }
             return oJobSettings;
         }
@@ -73,8 +74,8 @@ namespace ZenviBex
                 XmlElement oPwdElement = oOpAttribute["job-originating-user-password"];
                 if (oPwdElement != null)
                 {
-                    // LastChild.Value is the element's text when the element holds only text.
-                    return oPwdElement.LastChild.Value;
+                    // InnerText is the element's text, "" when the element is empty.
+                    return oPwdElement.InnerText;
                 }
             }
 
@@ -89,7 +90,7 @@ namespace ZenviBex
                 XmlElement oHoldPrintElement = oJobTemplateAttribute["job-hold-until"];
                 if (oHoldPrintElement != null)
                 {
-                    return oHoldPrintElement.LastChild.Value;
+                    return oHoldPrintElement.InnerText;
                 }
             }
 
@@ -106,7 +107,7 @@ namespace ZenviBex
                 XmlElement oMediaMismatchElement = oJobTemplateAttribute["media-mismatch-size-policy"];
                 if (oMediaMismatchElement != null)
                 {
-                    return oMediaMismatchElement.LastChild.Value;
+                    return oMediaMismatchElement.InnerText;
                 }
             }
 
@@ -129,7 +130,7 @@ namespace ZenviBex
                         XmlElement oYDim = oMediaSize["y-dimension"];
                         if (oYDim != null) 
                         {
-                            return oYDim.LastChild.Value;
+                            return oYDim.InnerText;
                         }
                     }
                 }
@@ -156,7 +157,7 @@ namespace ZenviBex
                         XmlElement oXDim = oMediaSize["x-dimension"];
                         if (oXDim != null) 
                         {
-                            return oXDim.LastChild.Value;
+                            return oXDim.InnerText;
                         }
                     }
                 }
@@ -176,7 +177,7 @@ namespace ZenviBex
                 XmlElement oCopies = oJobTemplateAttribute["copies"];
                 if (oCopies != null)
                 {
-                    return oCopies.LastChild.Value;
+                    return oCopies.InnerText;
                 }
             }
 
@@ -192,7 +193,7 @@ namespace ZenviBex
             XmlElement oVersion = m_oXMLDoc.DocumentElement["print-agent-platform-version"];
             if (oVersion != null)
             {
-                return oVersion.LastChild.Value;
+                return oVersion.InnerText;
             }
 
             return "";
@@ -211,7 +212,7 @@ namespace ZenviBex
                     XmlElement SaveDisposition = JobSaveDispositionAttribute["save-disposition"];
                     if (SaveDisposition != null)
                     {
-                        string dispType = SaveDisposition.LastChild.Value;
+                        string dispType = SaveDisposition.InnerText;
                         // Matching ignores case. Unknown values map to NONE, the same as a missing
                         // element.
                         switch (dispType.ToLower())

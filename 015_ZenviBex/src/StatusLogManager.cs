@@ -48,19 +48,22 @@ namespace ZenviBex
                     String sLine = "";
                     int count = 0;
 
-                    while (!sReader.EndOfStream)
+                    using (sReader)
                     {
-                        sLine = sReader.ReadLine();
-
-                        if (sEntryDivider.Contains(sLine))
+                        while (!sReader.EndOfStream)
                         {
-                            count++;
+                            sLine = sReader.ReadLine();
+
+                            if (sLine.Contains(sEntryDivider))
+                            {
+                                count++;
+                            }
+
+                            sText += sLine + Environment.NewLine;
                         }
 
-                        sText += sLine + Environment.NewLine;
+                        sReader.Close();
                     }
-
-                    sReader.Close();
 
                     // Each entry is framed by a divider on both ends, so past 58 entries (116
                     // dividers) the text is cut to start at the fifth divider: the first two
@@ -80,9 +83,12 @@ namespace ZenviBex
                     sText += sMessage;
                     StreamWriter sWriter = new StreamWriter(sLogFile);
 
-                    sWriter.Write(sText);
+                    using (sWriter)
+                    {
+                        sWriter.Write(sText);
 
-                    sWriter.Close();
+                        sWriter.Close();
+                    }
 
                     bOpen = false;
                 }

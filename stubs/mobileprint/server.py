@@ -65,7 +65,7 @@ class Handler(BaseHTTPRequestHandler):
         self.wfile.write(body)
 
     def body(self):
-        # The client may declare charset=UTF-16 while sending ASCII: the charset is not trusted.
+        # JSON bodies are UTF-8.
         data = self.rfile.read(int(self.headers.get("Content-Length") or 0))
         return json.loads(data.decode("utf-8")) if data.strip() else None
 

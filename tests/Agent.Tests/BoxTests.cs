@@ -99,6 +99,26 @@ namespace AgentTests
         }
 
         [Fact]
+        public void ASignInWithNoBrowserEndsAndCanBeTriedAgain()
+        {
+            settings = TestSetup.FreshSettings(out utilities);
+            Microsoft.Win32.RegistryKey command = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"htmlfile\shell\open\command", true);
+            object browser = command.GetValue("");
+            command.SetValue("", "no browser");
+            try
+            {
+                NewManager().StartAuthentication();
+            }
+            finally
+            {
+                command.SetValue("", browser);
+            }
+            Assert.False(settings.BoxNetAuthenticated);
+            NewManager().StartAuthentication();
+            Assert.True(settings.BoxNetAuthenticated);
+        }
+
+        [Fact]
         public void TheFoldersAreCreatedAndTheirIdsStored()
         {
             SignedIn();
@@ -189,6 +209,14 @@ namespace AgentTests
         }
 
         [Fact]
+        public void AFailedUploadReachesTheCaller()
+        {
+            settings = TestSetup.FreshSettings(out utilities);
+            rest = new BoxRESTManager("", utilities, settings);
+            Assert.ThrowsAny<Exception>(() => rest.UploadFile("/tmp/no-such-file.txt", "no-such-file.txt", "0", ""));
+        }
+
+        [Fact]
         public void OnlyAFolderWithATicketAndAKnownDocumentIsAReadyJob()
         {
             BoxNetManager box = SignedIn();
@@ -207,6 +235,7 @@ namespace AgentTests
         [InlineData("?code=abc123", "abc123")]
         [InlineData("?state=s1&code=abc123", "abc123")]
         [InlineData("?error=access_denied", "access_denied")]
+        [InlineData("?code=abc123&state", "")]
         public void TheSignInCallbackStoresTheLastParameter(string query, string stored)
         {
             settings = TestSetup.FreshSettings(out utilities);

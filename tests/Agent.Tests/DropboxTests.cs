@@ -151,9 +151,11 @@ namespace AgentTests
         {
             NewDropbox();
             NotificationManager oNotification = new NotificationManager(m_Settings);
+            File.WriteAllText(Queue + "\\Obrefen PrintBack.log", new string('\n', 10));    // blank lines are not entries
             for (int i = 1; i <= 60; i++)
             {
                 oNotification.SendSaveSuccessNotification(String.Format("doc{0:D2}.txt", i), Queue);
+                Assert.Equal(i < 60, StatusLog.Contains("doc01.txt"));
             }
 
             string sLog = StatusLog;

@@ -66,7 +66,11 @@ namespace AgentTests
                 "</job-template-attributes></xpif></print-settings></xpif>";
         }
 
-        static void Send(string subject, string date, string document, string ticket)
+        /// <summary>
+        /// A mail with the document and its ticket; damagedBase64 stands in the document's place
+        /// as its encoded content.
+        /// </summary>
+        static void Send(string subject, string date, string document, string ticket, string damagedBase64 = null)
         {
             MimeMessage message = new MimeMessage();
             message.From.Add(MailboxAddress.Parse(Sender));
@@ -74,7 +78,15 @@ namespace AgentTests
             message.Subject = subject;
             message.Headers.Replace(HeaderId.Date, date);
             BodyBuilder body = new BodyBuilder { TextBody = "Please print." };
-            body.Attachments.Add(document, Pdf);
+            if (damagedBase64 == null)
+            {
+                body.Attachments.Add(document, Pdf);
+            }
+            else
+            {
+                body.Attachments.Add(new MimePart("application", "pdf") { FileName = document, ContentTransferEncoding = ContentEncoding.Base64,
+                    Content = new MimeContent(new MemoryStream(Encoding.ASCII.GetBytes(damagedBase64)), ContentEncoding.Base64) });
+            }
             body.Attachments.Add(document + ".ticket", Encoding.UTF8.GetBytes(ticket), new ContentType("text", "xml"));
             message.Body = body.ToMessageBody();
             using (SmtpClient client = new SmtpClient())
@@ -148,6 +160,20 @@ namespace AgentTests
             Assert.True(new IMAPEmailManager(settings, utilities, printManager).PollEmailForNewJobs());
             AssertSaved("report.pdf");
             Assert.Empty(Mailbox(Printer));
+        }
+
+        [Fact]
+        public void ImapJobWhoseDocumentCannotBeSavedStaysInTheMailbox()
+        {
+            UtilitiesManager utilities;
+            SafeDataManager settings = Setup(out utilities);
+            Send(Title, Date(DateTime.Now), "report.pdf", Ticket("save-only"), "JVBERi0x*not base64*");
+
+            Assert.True(new IMAPEmailManager(settings, utilities, new PrintManager(settings, utilities)).PollEmailForNewJobs());
+
+            Assert.Single(Mailbox(Printer));
+            Assert.Empty(Directory.GetDirectories(settings.PrintJobPath));
+            Assert.False(File.Exists(Downloads + "/report.pdf"));
         }
 
         [Fact]

@@ -34,6 +34,41 @@ namespace AgentTests
         }
 
         [Fact]
+        public void BooleanSettingNeverWrittenReadsAsFalse()
+        {
+            UtilitiesManager utilities;
+            SafeDataManager settings = TestSetup.FreshSettings(out utilities);
+            Registry.CurrentUser.OpenSubKey(TestSetup.SettingsKey, true).DeleteValue("UseDropbox");
+            Assert.False(settings.UseDropBox);
+        }
+
+        [Fact]
+        public void PrinterAnswerIsWrittenBesideItsDocument()
+        {
+            string folder = System.IO.Path.GetTempPath() + "answers-" + Guid.NewGuid().ToString("N") + ".d";
+            System.IO.Directory.CreateDirectory(folder);
+            AutomationOutput.OutputFile output = new AutomationOutput.OutputFile(folder + "/report.v2.docx");
+            output.WriteSuccess();
+            output.CloseOutput();
+            Assert.StartsWith("success", System.IO.File.ReadAllText(folder + "/report.v2.out"));
+        }
+
+        [Fact]
+        public void StringsOfALanguageNotShippedAreTheEnglishOnes()
+        {
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("Obrefen PrintBack", new StringResourceLoader.StringLoader().GetString("IDS_OBREFEN_PRINT_TITLE"));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void JobCountReturnsToNoJobsPending()
         {
             UtilitiesManager utilities;

@@ -127,7 +127,7 @@ namespace AgentTests
 
             string downloads = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Downloads";
             string[] saved = Directory.GetFiles(downloads, "*" + name + "*");
-            Assert.Equal(new[] { name + ".docx" }, saved.Select(Path.GetFileName).ToArray());
+            Assert.Equal(new[] { name + ".final.docx" }, saved.Select(Path.GetFileName).ToArray());
             Assert.Equal(document, File.ReadAllBytes(saved[0]));
             Assert.Empty(Directory.GetDirectories(settings.PrintJobPath));
             JToken recorded = State()["commands"][command];
@@ -179,6 +179,19 @@ namespace AgentTests
             JToken update = State()["status_updates"].Single(u => (string)u["CommandId"] == command);
             Assert.Equal("Failed", (string)update["Status"]);
             Assert.Equal("UnsupportedDocumentFormat", (string)update["Reason"]);
+        }
+
+        [Fact]
+        public void StatusMessageReachesTheServiceAsWritten()
+        {
+            SafeDataManager settings;
+            MobilePrintManager manager = SignedInAndRegistered(out settings);
+            string command = Queue(settings.MobilePrintRegistrationID, "menu.pdf", "application/pdf", new byte[] { 37, 80, 68, 70 }, SaveOnlyTicket());
+
+            manager.UpdateStatus(new Guid(command), StatusReasonEnumList.Unknown, StatusEnumList.Failed, "Échec d'impression : café.pdf");
+
+            JToken update = State()["status_updates"].Single(u => (string)u["CommandId"] == command);
+            Assert.Equal("Échec d'impression : café.pdf", (string)update["Message"]);
         }
 
         [Theory]
@@ -246,7 +259,8 @@ namespace AgentTests
         }
 
         [Theory]
-        [InlineData("Quarterly Report.final.DOCX", Docx, "quarterly report.docx")]
+        [InlineData("Quarterly Report.final.DOCX", Docx, "quarterly report.final.docx")]
+        [InlineData("photo", "application/png", "photo.png")]
         [InlineData("scan", "image/jpeg", "scan.jpg")]
         [InlineData("archive.zip", "application/zip", "archive.pdf")]
         public void JobFileNameTakesItsExtensionFromTheMimeType(string displayName, string mime, string expected)

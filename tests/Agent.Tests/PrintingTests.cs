@@ -16,13 +16,14 @@ namespace AgentTests
     /// What PrintManager does with a job. Notices go to the status log of a shared folder
     /// (UseDropBox), and the printer programs are a small program the tests build: it answers in
     /// its document's ".out" file through AutomationOutput, with its second argument's word
-    /// (success when none; "silent" gives no answer).
+    /// (success when none; "silent" gives no answer, "once" answers only its first run).
     /// </summary>
     public class PrintingTests
     {
         private const string PrinterSource = @"class Printer { static void Main(string[] a) {
             string sWord = a.Length > 1 ? a[1] : """";
-            if (sWord == ""silent"") return;
+            if (sWord == ""silent"" || (sWord == ""once"" && System.IO.File.Exists(a[0] + "".printed""))) return;
+            if (sWord == ""once"") System.IO.File.WriteAllText(a[0] + "".printed"", """");
             AutomationOutput.OutputFile o = new AutomationOutput.OutputFile(a[0]);
             if (sWord == ""margin"") o.WriteFailureMargin();
             else if (sWord == ""noapp"") o.WriteFailureNoApp();
@@ -44,7 +45,6 @@ namespace AgentTests
         public PrintingTests()
         {
             m_Settings = TestSetup.FreshSettings(out m_Utilities);
-            // No '.' in these paths, so each job's ".out" answer lands in its own job folder.
             m_Root = "/tmp/printing-tests/" + Guid.NewGuid().ToString("N");
             m_Settings.PrintJobPath = m_Root + "\\jobs";     // a backslash in it, as in the agent's own
             m_StatusFolder = m_Root + "/status";
@@ -291,6 +291,25 @@ namespace AgentTests
             NewPrintManager().PrintDocument(sJob, "page.xlnk", m_StatusFolder);
 
             AssertJobEnded(sJob);
+
+            // Only web addresses are fetched, not files of this machine.
+            File.WriteAllText(m_Root + "/local.docx", "local file");
+            sJob = Job("file.xlnk", Ticket(), "file://" + m_Root + "/local.docx\r\n");
+
+            NewPrintManager().PrintDocument(sJob, "file.xlnk", m_StatusFolder);
+
+            AssertJobEnded(sJob);
+            Assert.DoesNotContain("local.docx", StatusLog());
+        }
+
+        [Fact]
+        public void JobWhoseFolderIsGoneGetsTheErrorNoticeAndDoesNotHang()
+        {
+            System.Threading.Tasks.Task oPrint = System.Threading.Tasks.Task.Run(() => NewPrintManager().PrintDocument(m_Root + "/gone", "gone.docx", m_StatusFolder));
+
+            Assert.True(oPrint.Wait(20000));
+            Assert.Contains("Document: gone.docx", StatusLog());
+            Assert.True(m_Settings.NoJobsPending());
         }
 
         private static int FreePort()
@@ -323,6 +342,7 @@ namespace AgentTests
 
         [Theory]
         [InlineData("report.docx", "not a ticket", "Document: report.docx")]
+        [InlineData("report.docx", "<print-job><print-settings><xpif><job-template-attributes><job-save-disposition><save-info>file:Downloads</save-info></job-save-disposition></job-template-attributes></xpif></print-settings></print-job>", "Document: report.docx")]
         [InlineData("drawing.svg", null, "The document drawing.svg is of a type that cannot be printed")]
         public void JobThatCannotBePrintedGetsItsNotice(string sName, string sTicket, string sNotice)
         {
@@ -358,9 +378,10 @@ namespace AgentTests
         [InlineData("print-save", JobSettings.PrintJobSaveStates.PrintAndSave)]
         [InlineData("none", JobSettings.PrintJobSaveStates.None)]
         [InlineData("keep", JobSettings.PrintJobSaveStates.None)]
-        public void SaveDispositionSetsTheSaveState(string sSaveDisposition, JobSettings.PrintJobSaveStates eState)
+        [InlineData("save-only", JobSettings.PrintJobSaveStates.SaveOnly, "")]
+        public void SaveDispositionSetsTheSaveState(string sSaveDisposition, JobSettings.PrintJobSaveStates eState, string sPassword = null)
         {
-            string sJob = Job("a.txt", Ticket(sSaveDisposition));
+            string sJob = Job("a.txt", Ticket(sSaveDisposition, sPassword: sPassword));
 
             JobSettings oSettings = new PrintTicketParser(sJob + "\\a.txt.ticket", m_Settings).ParsePrintTicket();
 
@@ -369,7 +390,8 @@ namespace AgentTests
 
         /// <summary>
         /// PrintThread with the test's printer as each program in turn, the words being each
-        /// program's answer.
+        /// program's answer ("once": two copies, the second unanswered; "missing": a program that
+        /// is not there and is not waited for).
         /// </summary>
         [Theory]
         [InlineData("Your print job is complete", "success")]
@@ -380,16 +402,18 @@ namespace AgentTests
         [InlineData(PrintError, "silent")]
         [InlineData("Your print job is complete", "silent", "success")]
         [InlineData("Your print job is complete", "margin", "success")]
+        [InlineData(PrintError, "once")]
+        [InlineData(PrintError, "missing")]
         public void PrinterAnswerDecidesTheNotice(string sNotice, params string[] saAnswers)
         {
             string sJob = Job("answer.docx", Ticket());
             DocumentNativeApplicationInfo[] aPrograms = new DocumentNativeApplicationInfo[saAnswers.Length];
             for (int i = 0; i < saAnswers.Length; i++)
             {
-                aPrograms[i].Application = "\"" + PrinterFolder() + "/Obrefen_Word_Printer.exe\"";
+                aPrograms[i].Application = "\"" + PrinterFolder() + (saAnswers[i] == "missing" ? "/write.exe\"" : "/Obrefen_Word_Printer.exe\"");
                 aPrograms[i].CommandLine = "\"" + sJob + "\\answer.docx\" " + saAnswers[i];
-                aPrograms[i].Copies = 1;
-                aPrograms[i].WaitForResponse = true;
+                aPrograms[i].Copies = saAnswers[i] == "once" ? 2 : 1;    // the second copy gets no answer
+                aPrograms[i].WaitForResponse = saAnswers[i] != "missing";   // a program not there, that gives no answer
                 aPrograms[i].Timeout = 3000;
             }
             JobSettings oJobSettings = new JobSettings();

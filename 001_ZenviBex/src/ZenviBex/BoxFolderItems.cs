@@ -78,7 +78,7 @@ namespace ZenviBex
         [DataMember(Name = "purged_at")]
         public string purged_at;
 
-        [DataMember(Name = "content_create_at")]
+        [DataMember(Name = "content_created_at")]
         public string content_create_at;
 
         [DataMember(Name = "content_modified_at")]

@@ -465,7 +465,7 @@ namespace ZenviBex
 		        postParams.Add("file", GetFileParam(file, fileName));
 
                 // The form carries the stored access token. A failed post returns null, the first
-                // member access then throws, and the catch below absorbs it.
+                // member access then throws, and the catch below passes it on to the caller.
                 using (HttpWebResponse webResponse = ZenviBex.HttpFormUpload.MultipartFormDataPost(sUrl, m_DataManager.BoxNetAccessToken, postParams))
                 {
                     using (Stream stream1 = webResponse.GetResponseStream())
@@ -482,6 +482,7 @@ namespace ZenviBex
             catch (Exception e)
             {
                 e.HelpLink = "";
+                throw;
             }
             m_oUtilitiesManager.DebugLogMessage("BoxRestManager::UploadFile: Exiting");
         }

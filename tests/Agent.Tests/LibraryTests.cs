@@ -61,6 +61,8 @@ namespace AgentTests
             try
             {
                 Assert.Equal("Obrefen PrintBack", new StringResourceLoader.StringLoader().GetString("IDS_OBREFEN_PRINT_TITLE"));
+                // A culture asked for by name that is not there fails at once.
+                Assert.ThrowsAny<Exception>(() => new StringResourceLoader.StringLoader("de"));
             }
             finally
             {

@@ -10,7 +10,7 @@ namespace ZenviBex
         /// Returns OK only when the whole stream was copied to the file; a null stream or any
         /// exception returns NotFound.
         /// </summary>
-        public HttpStatusCode ParseResponse(Stream respStream, string destnationPath, string destinationFileName)
+        public HttpStatusCode ParseResponse(Stream respStream, string destinationPath, string destinationFileName)
         {
             var buf = new byte[8192];
             int count;
@@ -19,9 +19,9 @@ namespace ZenviBex
             {
                 try
                 {
-                    // The path is joined with a backslash, so destnationPath should not end with
+                    // The path is joined with a backslash, so destinationPath should not end with
                     // one; File.Create overwrites an existing file.
-                    using (var f = File.Create(destnationPath + @"\" + destinationFileName))
+                    using (var f = File.Create(destinationPath + @"\" + destinationFileName))
                     {
                         if (f != null)
                         {
@@ -35,11 +35,11 @@ namespace ZenviBex
                         }
                     }
                 }
-                catch (Exception perEx)
+                catch (Exception ex)
                 {
                     // Swallows the failure, so a partly written file can remain while NotFound is
                     // returned.
-                    perEx.HelpLink = "";
+                    ex.HelpLink = "";
                 }
             }
             return statusCode;

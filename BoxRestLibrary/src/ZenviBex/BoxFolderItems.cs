@@ -24,7 +24,7 @@ namespace ZenviBex
 
     /// <summary>
     /// Full item description returned when a folder is created. The JSON key comes from each
-    /// DataMember Name, not the field name, so create_by still reads created_by.
+    /// DataMember Name.
     /// </summary>
     [DataContract(Namespace = "")]
     public class BoxObjectInfo
@@ -64,7 +64,7 @@ namespace ZenviBex
         public Collection path_collection;
 
         [DataMember(Name = "created_by")]
-        public MiniUser create_by;
+        public MiniUser created_by;
 
         [DataMember(Name = "modified_by")]
         public MiniUser modified_by;
@@ -79,7 +79,7 @@ namespace ZenviBex
         public string purged_at;
 
         [DataMember(Name = "content_created_at")]
-        public string content_create_at;
+        public string content_created_at;
 
         [DataMember(Name = "content_modified_at")]
         public string content_modified_at;

@@ -41,7 +41,7 @@ namespace ZenviBex
         bool GetRefreshTokenSuccess = false;
         bool GetAuthTokenSuccess = false;
         BoxFolderItems GetFolderItemsFolder = null;
-        BoxObjectInfo m_CreatFolderInfo = null;
+        BoxObjectInfo m_CreateFolderInfo = null;
         string DownloadPath;
         string DownloadFileName;
         /// <summary>
@@ -78,8 +78,7 @@ namespace ZenviBex
                     // DateTime ticks are 100 ns, so one second is 10,000,000 ticks. Example:
                     // expires_in 3600 gives 36,000,000,000 ticks, one hour. The int is widened to
                     // long before multiplying.
-                    long ticks = 10000000;
-                    long expirationOffset = ticks * item.expires_in;
+                    long expirationOffset = TimeSpan.TicksPerSecond * item.expires_in;
                     // Stored as local-time ticks, so readers must compare it with
                     // DateTime.Now.Ticks, not UtcNow.
                     m_DataManager.BoxNetAccessTokenExpiration = DateTime.Now.Ticks + expirationOffset;
@@ -141,8 +140,7 @@ namespace ZenviBex
                     item = (BoxAuthTokenResponse)dataSerializer.ReadObject(stream);
                     m_DataManager.BoxNetAccessToken = item.access_token;
                     m_DataManager.BoxNetRefreshToken = item.refresh_token;
-                    long ticks = 10000000;
-                    long expirationOffset = ticks * item.expires_in;
+                    long expirationOffset = TimeSpan.TicksPerSecond * item.expires_in;
                     m_DataManager.BoxNetAccessTokenExpiration = DateTime.Now.Ticks + expirationOffset;
                     GetAuthTokenSuccess = true;
                     m_oUtilitiesManager.DebugLogMessage("BoxRestManager::GetAuthTokensCallback Exit");
@@ -241,7 +239,7 @@ namespace ZenviBex
                 {
                     DataContractJsonSerializer dataSerializer =
                         new DataContractJsonSerializer(typeof(BoxObjectInfo));
-                    m_CreatFolderInfo = (BoxObjectInfo)dataSerializer.ReadObject(stream);
+                    m_CreateFolderInfo = (BoxObjectInfo)dataSerializer.ReadObject(stream);
                 }
             }
             catch (Exception e)
@@ -257,7 +255,7 @@ namespace ZenviBex
             // parent_id "123" gives {"name":"Reports","parent":{"id":"123"}}.
             m_oUtilitiesManager.DebugLogMessage("BoxRestManager::CreateFolder: Enter");   string uri=BOX_API_CREATE_FOLDER;
             BoxCreateFolder folder = new BoxCreateFolder();
-            m_CreatFolderInfo = null;
+            m_CreateFolderInfo = null;
             folder.name = name;
             folder.parent = new Parent();
             folder.parent.id = parent_id;
@@ -281,16 +279,16 @@ namespace ZenviBex
                 e.HelpLink = "";
             }
 
-            if (m_CreatFolderInfo == null)
+            if (m_CreateFolderInfo == null)
             {
                 m_oUtilitiesManager.DebugLogMessage("BoxRestManager::DelCreateFolderete: Response = null");
             }
             else
             {
-                m_oUtilitiesManager.DebugLogMessage("BoxRestManager::CreateFolder: Created Folder with ID = " + m_CreatFolderInfo.id);
+                m_oUtilitiesManager.DebugLogMessage("BoxRestManager::CreateFolder: Created Folder with ID = " + m_CreateFolderInfo.id);
             }
             // null when the post or the parse failed.
-            return m_CreatFolderInfo;
+            return m_CreateFolderInfo;
         }
 
         public bool Delete(String target_id, BoxDeleteType type)
@@ -335,7 +333,6 @@ namespace ZenviBex
             // Kept in fields because the callback delegate receives only the stream.
             DownloadPath = download_path;
             DownloadFileName = download_filename;
-            BoxDownloadFileResponse response = new BoxDownloadFileResponse();
             HttpGetDelegate callback = new HttpGetDelegate(DownloadFileCallback);
             HttpGetStream(uri, callback);
             m_oUtilitiesManager.DebugLogMessage("BoxRestManager::DownloadFile: Response = " + DownloadFileStatusCode.ToString());

@@ -63,17 +63,17 @@ namespace ZenviBex
 		private static byte[] GetMultipartFormData(Dictionary<string, object> postParameters, string boundary)
 		{
 			Stream formDataStream = new System.IO.MemoryStream();
-			bool needsCLRF = false;
+			bool needsCRLF = false;
 		
 			// Parts are written in the dictionary's enumeration order.
 			foreach (var param in postParameters)
 			{
 				// Add a CRLF to allow multiple parameters to be added.
 				// Skip it on the first parameter, add it to subsequent parameters.
-				if (needsCLRF)
+				if (needsCRLF)
 					formDataStream.Write(encoding.GetBytes("\r\n"), 0, encoding.GetByteCount("\r\n"));
 			
-				needsCLRF = true;
+				needsCRLF = true;
 			
 				// FileParameter values become file parts; any other value is written as its
 				// ToString text, and null as an empty field.

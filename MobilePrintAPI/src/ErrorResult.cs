@@ -21,7 +21,7 @@ namespace MobilePrintAPI
         public string Detail { get; set; }
         
         /// <summary>
-        /// Development speciifc detailed message for API using developers
+        /// Development specific detailed message for API using developers
         /// </summary>
         [DataMember(Name = "DevDetail")]
         public string DevDetail { get; set; }

@@ -23,7 +23,7 @@ namespace MobilePrintAPI
     {
         private string m_SelectedLanguage;
         private string m_sServerAddress;
-        private bool m_sClientRegistered;
+        private bool m_bClientRegistered;
         private string m_sHomeWorkerURL;
         private Guid Registration_Id = Guid.Empty;
         private Dictionary<string, string> m_Parameters;
@@ -110,7 +110,7 @@ namespace MobilePrintAPI
             m_SafeDataManager = safeDataManager;
             // Registration state and the homeworker URL are loaded from secure storage, so a
             // previously registered device can issue command requests without registering again.
-            m_sClientRegistered = m_SafeDataManager.MobilePrintRegistered;
+            m_bClientRegistered = m_SafeDataManager.MobilePrintRegistered;
             m_sHomeWorkerURL = m_SafeDataManager.MobilePrintHomeWorkerURL;
 
             m_UtilitiesManager.DebugLogMessage("MobilePrintClient::Constructor: Entering");
@@ -142,14 +142,14 @@ namespace MobilePrintAPI
                 NetworkInterface[] thisDevicesNetworkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
                 // The id comes from the first network interface that the platform lists, so it
                 // stays the same only while that interface keeps the same position and address.
-                System.Net.NetworkInformation.PhysicalAddress physical_Address = thisDevicesNetworkInterfaces[0].GetPhysicalAddress();
+                System.Net.NetworkInformation.PhysicalAddress physicalAddress = thisDevicesNetworkInterfaces[0].GetPhysicalAddress();
 
                 using (var md5 = MD5.Create())
                 {
                     // MD5 yields exactly 16 bytes, which is the length the Guid byte-array
                     // constructor requires, so the same physical address always maps to the same
                     // id.
-                    var hash = md5.ComputeHash(physical_Address.GetAddressBytes());
+                    var hash = md5.ComputeHash(physicalAddress.GetAddressBytes());
                     Registration_Id = new Guid(hash);
                 }
                 // The derived id is saved right away so later runs take the stored-id branch
@@ -209,7 +209,7 @@ namespace MobilePrintAPI
         private AuthResult SessionAuthenticationResult { get; set; }
 
         /// <summary>
-        /// Gets the session's erro result data.
+        /// Gets the session's error result data.
         /// </summary>
         /// <value>
         /// The session's authentication result.
@@ -278,7 +278,7 @@ namespace MobilePrintAPI
 
             // Starting a new sign-in marks the client as unregistered in memory only; the stored
             // flag is not changed here.
-            m_sClientRegistered = false;
+            m_bClientRegistered = false;
 
             m_UtilitiesManager.DebugLogMessage("MobilePrintClient::StartAuthentication: Exiting");
 
@@ -395,10 +395,10 @@ namespace MobilePrintAPI
         }
 
         /// <summary>
-        /// Gets the current Authentication response tile.
+        /// Gets the current Authentication response title.
         /// </summary>
         /// <value>
-        /// The Authentication response tile.
+        /// The Authentication response title.
         /// </value>
         public string GetTitle()
         {
@@ -526,16 +526,16 @@ namespace MobilePrintAPI
             return count;
         }
 
-        public DateTime GetTokenExperationDate()
+        public DateTime GetTokenExpirationDate()
         {
             if (this.SessionAuthenticationResult == null)
             {
-                m_UtilitiesManager.DebugLogMessage("MobilePrintClient::GetTokenExperationDate: NullReferenceException");
+                m_UtilitiesManager.DebugLogMessage("MobilePrintClient::GetTokenExpirationDate: NullReferenceException");
 
                 throw new NullReferenceException("SessionAuthenticationResult");
             }
 
-            m_UtilitiesManager.DebugLogMessage("MobilePrintClient::GetTokenExperationDate: Returning => {0}", this.SessionAuthenticationResult.TokenExpirationDate);
+            m_UtilitiesManager.DebugLogMessage("MobilePrintClient::GetTokenExpirationDate: Returning => {0}", this.SessionAuthenticationResult.TokenExpirationDate);
 
             return this.SessionAuthenticationResult.TokenExpirationDate;
         }
@@ -553,9 +553,7 @@ namespace MobilePrintAPI
                 throw new NullReferenceException("SessionAuthenticationResponse");
             }
 
-            var uiParameters = this.GetParameters(this.SessionAuthenticationResponse);
-
-            return uiParameters;
+            return this.GetParameters(this.SessionAuthenticationResponse);
         }
 
         /// <summary>
@@ -763,7 +761,7 @@ namespace MobilePrintAPI
         /// </summary>
         /// <param name="response">The HTTP response data.</param>
         /// <returns>
-        /// The JSON data contact.
+        /// The JSON data contract.
         /// </returns>
         private AuthResponse GetJsonResponse(HttpResponseMessage response)
         {
@@ -783,7 +781,7 @@ namespace MobilePrintAPI
         /// </summary>
         /// <param name="response">The HTTP response data.</param>
         /// <returns>
-        /// The JSON data contact.
+        /// The JSON data contract.
         /// </returns>
         private AuthResult GetJsonResult(HttpResponseMessage response)
         {
@@ -803,7 +801,7 @@ namespace MobilePrintAPI
         /// </summary>
         /// <param name="response">The HTTP response data.</param>
         /// <returns>
-        /// The JSON data contact.
+        /// The JSON data contract.
         /// </returns>
         private ErrorResult GetJsonErrorResult(HttpResponseMessage response)
         {
@@ -1097,7 +1095,7 @@ namespace MobilePrintAPI
 
             // The registered flag is cleared before any request, so a failed attempt leaves the
             // client marked as not registered in memory; storage is updated only on success.
-            m_sClientRegistered = false;
+            m_bClientRegistered = false;
 
             // The loop runs at most twice, once against the primary URL and once against the
             // secondary one. tryAltService is true only between the two attempts.
@@ -1143,7 +1141,7 @@ namespace MobilePrintAPI
                             // Any other non-OK status also switches to the secondary URL after the
                             // first attempt and stops after the second, keeping the server's error
                             // body as the error result.
-                            tryAltService = (tryAltService ? false : true); // flip flop this flag
+                            tryAltService = !tryAltService; // flip flop this flag
                             SessionErrorResult = GetJsonErrorResult(response);
                         }
                         else if (response.StatusCode == HttpStatusCode.OK)
@@ -1161,8 +1159,8 @@ namespace MobilePrintAPI
 
                             tryAltService = false;
                             m_SafeDataManager.MobilePrintHomeWorkerURL = m_sHomeWorkerURL;
-                            m_sClientRegistered = true;
-                            m_SafeDataManager.MobilePrintRegistered = m_sClientRegistered;
+                            m_bClientRegistered = true;
+                            m_SafeDataManager.MobilePrintRegistered = m_bClientRegistered;
                         }
 
                         // check if we need to try the alternate service or not
@@ -1286,8 +1284,8 @@ namespace MobilePrintAPI
                     // leave them in place and are returned to the caller.
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
-                        m_sClientRegistered = false;
-                        m_SafeDataManager.MobilePrintRegistered = m_sClientRegistered;
+                        m_bClientRegistered = false;
+                        m_SafeDataManager.MobilePrintRegistered = m_bClientRegistered;
                         m_SafeDataManager.MobilePrintHomeWorkerURL = "";
                     }
 
@@ -1412,15 +1410,15 @@ namespace MobilePrintAPI
             }
                        
             // assume its a Passbook server and build up the request..            
-            string getUrl = String.Format("{0}/homeworker/updatejobstatus", m_sHomeWorkerURL);
+            string url = String.Format("{0}/homeworker/updatejobstatus", m_sHomeWorkerURL);
                                    
-            var req = (HttpWebRequest)WebRequest.Create(getUrl);
+            var req = (HttpWebRequest)WebRequest.Create(url);
 
             try
             {
                 // The job details are logged before posting, so a failed update can still be
                 // matched to its command.
-                m_UtilitiesManager.DebugLogMessage("MobilePrintClient::UpdateJob: Posting to: {0}, \r\n\tCommandId = {1}\r\n\tReason = {2}, Status = {3}, \r\n\tMessage = {4}", getUrl, info.CommandId, info.Reason, info.Status, info.Message);
+                m_UtilitiesManager.DebugLogMessage("MobilePrintClient::UpdateJob: Posting to: {0}, \r\n\tCommandId = {1}\r\n\tReason = {2}, Status = {3}, \r\n\tMessage = {4}", url, info.CommandId, info.Reason, info.Status, info.Message);
 
                 using (var response = req.PostAsJsonSync(SessionAuthenticationResult.ReturnToken, info))
                 {
@@ -1517,9 +1515,9 @@ namespace MobilePrintAPI
 
         public bool IsRegistered()
         {
-            m_UtilitiesManager.DebugLogMessage("MobilePrintClient::IsRegistered: Returning => {0}", m_sClientRegistered);
+            m_UtilitiesManager.DebugLogMessage("MobilePrintClient::IsRegistered: Returning => {0}", m_bClientRegistered);
 
-            return m_sClientRegistered;
+            return m_bClientRegistered;
         }
 
         public bool IsAuthenticated()

@@ -45,8 +45,8 @@ namespace MobilePrintAPI
         public bool IsVisible { get; set; }
 
         /// <summary>
-        /// Native UI KeyBorad Type 
-        /// (default text - 0, password - 1, IpAddress -2, Port Number -3), default test -0.
+        /// Native UI Keyboard Type 
+        /// (default text - 0, password - 1, IpAddress -2, Port Number -3), default text -0.
         /// </summary>
         [DataMember(Name = "KeyboardType")]
         public int KeyboardType { get; set; }

@@ -102,8 +102,7 @@ namespace MobilePrintAPI
         public static T GetAs<T>(this WebResponse response)
         {
             string responseText = response.GetContentAsString();
-            T retVal = JsonConvert.DeserializeObject<T>(responseText);
-            return retVal;
+            return JsonConvert.DeserializeObject<T>(responseText);
         }       
     }
 }

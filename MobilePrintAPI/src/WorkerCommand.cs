@@ -44,7 +44,7 @@ namespace MobilePrintAPI
             {
                 return false;
             }
-            return (BaseCommandType.CommandTypeId == other.BaseCommandType.CommandTypeId) ? true : false;
+            return BaseCommandType.CommandTypeId == other.BaseCommandType.CommandTypeId;
         }
 
         /// <summary>

@@ -14,10 +14,10 @@ namespace AutomationOutput
             {
                 // Only the extension is replaced: "C:\runs\a.b\job.xml" gives "C:\runs\a.b\job.out",
                 // beside the job file.
-                string otext = Path.ChangeExtension(filePath, ".out");
+                string outputPath = Path.ChangeExtension(filePath, ".out");
                 // FileMode.Create truncates an existing .out file, so each run starts empty. A
                 // null or empty path leaves the stream null and every write below does nothing.
-                m_OutputFile = new FileStream(otext, FileMode.Create);
+                m_OutputFile = new FileStream(outputPath, FileMode.Create);
             }
         }
 
@@ -91,10 +91,10 @@ namespace AutomationOutput
         {
             if (m_OutputFile != null)
             {
-                byte[] failureData = new ASCIIEncoding().GetBytes("success\r\n");
+                byte[] successData = new ASCIIEncoding().GetBytes("success\r\n");
                 try
                 {
-                    m_OutputFile.Write(failureData, 0, failureData.Length);
+                    m_OutputFile.Write(successData, 0, successData.Length);
                 }
                 catch (Exception e)
                 {

@@ -86,8 +86,8 @@ namespace JALLAVIK_PowerPoint03_Print
 		{
 			bool             ReturnCode       = true;
 			MsoTriState      OpenReadOnly     = MsoTriState.msoFalse;
-			MsoTriState      ReadPassword     = MsoTriState.msoFalse;
-			MsoTriState      WriteResPassword = MsoTriState.msoFalse;
+			MsoTriState      Untitled         = MsoTriState.msoFalse;
+			MsoTriState      WithWindow       = MsoTriState.msoFalse;
 			Application      oApp             = (Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("91493441-5A91-11CF-8700-00AA0060263B")));
 			Presentation     oPresentation    = null;
 
@@ -98,7 +98,7 @@ namespace JALLAVIK_PowerPoint03_Print
 
 			try
 			{
-				oPresentation = oApp.Presentations.Open(m_FilePath, OpenReadOnly, ReadPassword, WriteResPassword);
+				oPresentation = oApp.Presentations.Open(m_FilePath, OpenReadOnly, Untitled, WithWindow);
 			}
 			catch (Exception e)
 			{
@@ -115,14 +115,14 @@ namespace JALLAVIK_PowerPoint03_Print
 
 			int  FromPage  = -1;
 			int  ToPage    = -1;
-			string PrintRange = "";
+			string PrintToFileName = "";
 
 			try
 			{
 				// A presentation with no slides prints nothing and still returns true.
 				if (oPresentation.Slides != null  &&  oPresentation.Slides.Count > 0)
 				{
-					((_Presentation)oPresentation).PrintOut(FromPage, ToPage, PrintRange, m_Copies, OpenReadOnly);
+					oPresentation.PrintOut(FromPage, ToPage, PrintToFileName, m_Copies, OpenReadOnly);
 
 					// Gives the print job 20 seconds before the presentation is closed and the
 					// application quits.

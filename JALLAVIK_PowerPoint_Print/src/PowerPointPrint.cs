@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
-using Runtime = Microsoft.Office.Interop.PowerPoint.Application;
+using Application = Microsoft.Office.Interop.PowerPoint.Application;
 using AOutput = AutomationOutput;
 using Microsoft.Office.Interop.PowerPoint;
 
@@ -108,11 +108,11 @@ namespace JALLAVIK_PowerPoint_Print
             // Sampled before creating the instance, so a PowerPoint the user already had open is
             // neither minimized nor quit.
             bool is_open = IsProcessOpen();
-            Microsoft.Office.Core.MsoTriState titlesIncluded = Microsoft.Office.Core.MsoTriState.msoTrue;
+            Microsoft.Office.Core.MsoTriState openReadOnly = Microsoft.Office.Core.MsoTriState.msoTrue;
             Microsoft.Office.Core.MsoTriState MSO_FALSE = Microsoft.Office.Core.MsoTriState.msoFalse;
 
             // Create the PowerPoint application from its class id
-            Runtime thisApp = (Runtime)Activator.CreateInstance
+            Application thisApp = (Application)Activator.CreateInstance
                (Type.GetTypeFromCLSID(new Guid("91493441-5A91-11CF-8700-00AA0060263B")));
 
             if (thisApp == null)
@@ -128,17 +128,17 @@ namespace JALLAVIK_PowerPoint_Print
             }
 
             // Open document in PowerPoint
-            Presentation PoweruPointDocument = null;
+            Presentation PowerPointDocument = null;
             try
             {
-                PoweruPointDocument = thisApp.Presentations.Open(
-                m_FilePath, titlesIncluded, MSO_FALSE, MSO_FALSE);
+                PowerPointDocument = thisApp.Presentations.Open(
+                m_FilePath, openReadOnly, MSO_FALSE, MSO_FALSE);
             }
             catch (System.Exception ex)
             {
                 ex.HelpLink = "";   // reported below as an open failure
             }
-            if (PoweruPointDocument == null)
+            if (PowerPointDocument == null)
             {
                 // An instance started here is quit, so a retry does not find it open.
                 if (!is_open)
@@ -160,9 +160,9 @@ namespace JALLAVIK_PowerPoint_Print
             try
             {
                 // A presentation with no slides prints nothing yet still counts as success.
-                if (PoweruPointDocument.Slides != null && PoweruPointDocument.Slides.Count > 0)
+                if (PowerPointDocument.Slides != null && PowerPointDocument.Slides.Count > 0)
                 {
-                    PoweruPointDocument.PrintOut(FromPage, ToPage, PrintToFileName, m_Copies, MSO_FALSE);
+                    PowerPointDocument.PrintOut(FromPage, ToPage, PrintToFileName, m_Copies, MSO_FALSE);
                     // give it a chance to print before closing it.
                     System.Threading.Thread.Sleep(20000);
                 }
@@ -179,8 +179,8 @@ namespace JALLAVIK_PowerPoint_Print
             System.GC.WaitForPendingFinalizers();
 
             // Close the document.
-            PoweruPointDocument.Close();
-            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(PoweruPointDocument);
+            PowerPointDocument.Close();
+            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(PowerPointDocument);
 
             // Only an instance started here is quit and released.
             if (!is_open)

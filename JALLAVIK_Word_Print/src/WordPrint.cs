@@ -39,8 +39,7 @@ namespace JALLAVIK_Word_Print
                     if (m_Output == null)
                         m_Output = new OutputFile(m_FilePath);
 
-                    int returnCode = -1;
-                    returnCode = PrintWordDocument();
+                    int returnCode = PrintWordDocument();
                     // Zeroing the count before the result is written ends the loop after one
                     // attempt that returns a code. If writing the result then throws, the catch
                     // sees no retries left and records a failure instead of retrying.
@@ -207,8 +206,7 @@ namespace JALLAVIK_Word_Print
         private bool CheckMargins(Microsoft.Office.Interop.Word.Document oWordDoc)
         {
             bool passed = true;
-            PrinterSettings set = new PrinterSettings();
-            PageSettings settings = new PageSettings(set);
+            PageSettings settings = new PageSettings(new PrinterSettings());
             foreach (Microsoft.Office.Interop.Word.Section sec in oWordDoc.Sections)
             {
                 // Word gives points (1/72 inch); the printer settings take hundredths of an inch.

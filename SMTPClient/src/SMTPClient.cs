@@ -100,8 +100,7 @@ namespace SMTPClient
 				{
 					// The sender address doubles as the login user name, so the account name must
 					// equal sFrom.
-					System.Net.NetworkCredential oCredentials = new System.Net.NetworkCredential(sFrom, sPassword);
-					myClient.Credentials = oCredentials;
+					myClient.Credentials = new System.Net.NetworkCredential(sFrom, sPassword);
 					myClient.DeliveryMethod = SmtpDeliveryMethod.Network;
 
 					// Send the email
@@ -113,7 +112,7 @@ namespace SMTPClient
 					bTryAgain = true;
 					iTryCount++;
 
-					// Wait for one minute to give it a change to fix a temporary error (mail re-routing, firewall busy, etc.)
+					// Wait for one minute to give it a chance to fix a temporary error (mail re-routing, firewall busy, etc.)
 					Thread.Sleep(60000);
 				}
 				finally

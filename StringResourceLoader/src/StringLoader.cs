@@ -7,12 +7,12 @@ namespace StringResourceLoader
     public class StringLoader
     {
         ResourceManager m_oResourceManager;
-        System.Globalization.CultureInfo m_oCulterInfo;
+        System.Globalization.CultureInfo m_oCultureInfo;
 
         public StringLoader(ResourceManager oRM, System.Globalization.CultureInfo oCI)
         {
             m_oResourceManager = oRM;
-            m_oCulterInfo = oCI;
+            m_oCultureInfo = oCI;
         }
         public StringLoader(string sCulture)
         {
@@ -36,7 +36,7 @@ namespace StringResourceLoader
                 // later GetString.
                 ex.HelpLink = "";
                 m_oResourceManager = null;
-                m_oCulterInfo = null;
+                m_oCultureInfo = null;
                 throw;
             }
         }
@@ -48,10 +48,10 @@ namespace StringResourceLoader
         {
             //Determine Current Culture        
             string sCulture = System.Globalization.CultureInfo.CurrentCulture.ToString();
-            //Initalize local variables
+            //Initialize local variables
             string[] sCultureInfo;
             string sLanguage, sCountry;
-            //Split current culture string to get language and countray values
+            //Split current culture string to get language and country values
             sCultureInfo = sCulture.Split(new char[] { '-' });
             sLanguage = sCultureInfo[0];
             // The country part is read but never used; only the language part decides the result.
@@ -117,7 +117,7 @@ namespace StringResourceLoader
             {
                 ex.HelpLink = "";
                 m_oResourceManager = null;
-                m_oCulterInfo = null;
+                m_oCultureInfo = null;
             }
         }
 

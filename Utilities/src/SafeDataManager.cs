@@ -100,19 +100,16 @@ namespace Utilities
                     // the same in every call. The matching setter must pass exactly the same
                     // arguments, or values stored earlier can no longer be decrypted. This applies
                     // to every encrypted property in this class.
-                    String sReturn = m_UtilitiesManager.AESDecrypt(sData,"MobilePrintResponse", "ObrefenPrint", "SHA1",2, "IV_PLACEHOLDER__", 128);
-                    return sReturn;
+                    return m_UtilitiesManager.AESDecrypt(sData,"MobilePrintResponse", "ObrefenPrint", "SHA1",2, "IV_PLACEHOLDER__", 128);
                 }
             }
             set
             {
                 lock (m_DataManagerLock)
                 {
-                    String sData = value;
                     // Whatever the caller passes is encrypted before it is stored. The default
                     // empty string is stored as encrypted text, not as an empty registry value.
-                    String sReturn = m_UtilitiesManager.AESEncrypt(sData, "MobilePrintResponse", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
-                    m_RegistryManager.SetStringRegistryValue("MobilePrintResponse", sReturn);
+                    m_RegistryManager.SetStringRegistryValue("MobilePrintResponse", m_UtilitiesManager.AESEncrypt(value, "MobilePrintResponse", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128));
                 };
             }
         }
@@ -126,17 +123,14 @@ namespace Utilities
                     String sData = m_RegistryManager.GetStringRegistryValue("MobilePrintResult");
                     // This reads the value that the setter encrypted with the same name and
                     // parameters.
-                    String sReturn = m_UtilitiesManager.AESDecrypt(sData, "MobilePrintResult", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
-                    return sReturn;
+                    return m_UtilitiesManager.AESDecrypt(sData, "MobilePrintResult", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
                 }
             }
             set
             {
                 lock (m_DataManagerLock)
                 {
-                    String sData = value;
-                    String sReturn = m_UtilitiesManager.AESEncrypt(sData, "MobilePrintResult", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
-                    m_RegistryManager.SetStringRegistryValue("MobilePrintResult", sReturn);
+                    m_RegistryManager.SetStringRegistryValue("MobilePrintResult", m_UtilitiesManager.AESEncrypt(value, "MobilePrintResult", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128));
                 };
             }
         }
@@ -150,19 +144,16 @@ namespace Utilities
                     String sData = m_RegistryManager.GetStringRegistryValue("MobilePrintServerAddress");
                     // This is decrypted the same way as the other protected values. It must use
                     // the same arguments as the setter below.
-                    String sReturn = m_UtilitiesManager.AESDecrypt(sData, "MobilePrintServerAddress", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
-                    return sReturn;
+                    return m_UtilitiesManager.AESDecrypt(sData, "MobilePrintServerAddress", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
                 }
             }
             set
             {
                 lock (m_DataManagerLock)
                 {
-                    String sData = value;
                     // The server address is stored encrypted, unlike MobilePrintHomeWorkerURL,
                     // which is stored as plain text.
-                    String sReturn = m_UtilitiesManager.AESEncrypt(sData, "MobilePrintServerAddress", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
-                    m_RegistryManager.SetStringRegistryValue("MobilePrintServerAddress", sReturn);
+                    m_RegistryManager.SetStringRegistryValue("MobilePrintServerAddress", m_UtilitiesManager.AESEncrypt(value, "MobilePrintServerAddress", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128));
                 };
             }
         }
@@ -181,8 +172,7 @@ namespace Utilities
                       // The stored text is JSON for a string-to-string map. The default of null is
                       // serialized as the JSON literal null, so on first run this getter returns
                       // null rather than an empty dictionary. Callers must check for null.
-                      Dictionary<String, String> oReturn = (Dictionary<String, String>)oSerializer.Deserialize(sOut, typeof(Dictionary<String, String>));
-                      return oReturn;
+                      return (Dictionary<String, String>)oSerializer.Deserialize(sOut, typeof(Dictionary<String, String>));
                   }
               }
               set
@@ -208,17 +198,14 @@ namespace Utilities
                     String sData = m_RegistryManager.GetStringRegistryValue("MobilePrintEmailAddress");
                     // Decrypting this uses the same passphrase, salt, hash, iteration count, IV
                     // and key size as the setter.
-                    String sReturn = m_UtilitiesManager.AESDecrypt(sData, "MobilePrintEmailAddress", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
-                    return sReturn;
+                    return m_UtilitiesManager.AESDecrypt(sData, "MobilePrintEmailAddress", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
                 }
             }
             set
             {
                 lock (m_DataManagerLock)
                 {
-                    String sData = value;
-                    String sReturn = m_UtilitiesManager.AESEncrypt(sData, "MobilePrintEmailAddress", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
-                    m_RegistryManager.SetStringRegistryValue("MobilePrintEmailAddress", sReturn);
+                    m_RegistryManager.SetStringRegistryValue("MobilePrintEmailAddress", m_UtilitiesManager.AESEncrypt(value, "MobilePrintEmailAddress", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128));
                 };
             }
         }
@@ -310,17 +297,14 @@ namespace Utilities
                     String sData = m_RegistryManager.GetStringRegistryValue("EmailAddressToPoll");
                     // The polling address is stored encrypted. Its setter must use identical
                     // arguments.
-                    String sReturn = m_UtilitiesManager.AESDecrypt(sData, "EmailAddressToPoll", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
-                    return sReturn;
+                    return m_UtilitiesManager.AESDecrypt(sData, "EmailAddressToPoll", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
                 }
             }
             set
             {
                 lock (m_DataManagerLock)
                 {
-                    String sData = value;
-                    String sReturn = m_UtilitiesManager.AESEncrypt(sData, "EmailAddressToPoll", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
-                    m_RegistryManager.SetStringRegistryValue("EmailAddressToPoll", sReturn);
+                    m_RegistryManager.SetStringRegistryValue("EmailAddressToPoll", m_UtilitiesManager.AESEncrypt(value, "EmailAddressToPoll", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128));
                 };
             }
         }
@@ -333,19 +317,16 @@ namespace Utilities
                 {
                     String sData = m_RegistryManager.GetStringRegistryValue("EmailPassword");
                     // The mailbox password is only held in the registry in encrypted form.
-                    String sReturn = m_UtilitiesManager.AESDecrypt(sData, "EmailPassword", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
-                    return sReturn;
+                    return m_UtilitiesManager.AESDecrypt(sData, "EmailPassword", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
                 }
             }
             set
             {
                 lock (m_DataManagerLock)
                 {
-                    String sData = value;
                     // The empty default is encrypted as well, so the getter always has stored text
                     // to decrypt.
-                    String sReturn = m_UtilitiesManager.AESEncrypt(sData, "EmailPassword", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
-                    m_RegistryManager.SetStringRegistryValue("EmailPassword", sReturn);
+                    m_RegistryManager.SetStringRegistryValue("EmailPassword", m_UtilitiesManager.AESEncrypt(value, "EmailPassword", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128));
                 };
             }
         }
@@ -678,17 +659,14 @@ namespace Utilities
                     String sData = m_RegistryManager.GetStringRegistryValue("BoxNetAuthCode");                  
                     // The auth code is stored encrypted and is decrypted with the same arguments
                     // used when it was written.
-                    String sReturn = m_UtilitiesManager.AESDecrypt(sData, "BoxNetAuthCode", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
-                    return sReturn;
+                    return m_UtilitiesManager.AESDecrypt(sData, "BoxNetAuthCode", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
                 }
             }
             set
             {
                 lock (m_DataManagerLock)
                 {
-                    String sData = value;
-                    String sReturn = m_UtilitiesManager.AESEncrypt(sData, "BoxNetAuthCode", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
-                    m_RegistryManager.SetStringRegistryValue("BoxNetAuthCode", sReturn);
+                    m_RegistryManager.SetStringRegistryValue("BoxNetAuthCode", m_UtilitiesManager.AESEncrypt(value, "BoxNetAuthCode", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128));
                 };
             }
         }
@@ -702,17 +680,14 @@ namespace Utilities
                     String sData = m_RegistryManager.GetStringRegistryValue("BoxNetAccessToken");
                     // The access token is decrypted here. Its expiry is kept separately, in
                     // BoxNetAccessTokenExpiration.
-                    String sReturn = m_UtilitiesManager.AESDecrypt(sData, "BoxNetAccessToken", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
-                    return sReturn;
+                    return m_UtilitiesManager.AESDecrypt(sData, "BoxNetAccessToken", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
                 }
             }
             set
             {
                 lock (m_DataManagerLock)
                 {
-                    String sData = value;
-                    String sReturn = m_UtilitiesManager.AESEncrypt(sData, "BoxNetAccessToken", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
-                    m_RegistryManager.SetStringRegistryValue("BoxNetAccessToken", sReturn);
+                    m_RegistryManager.SetStringRegistryValue("BoxNetAccessToken", m_UtilitiesManager.AESEncrypt(value, "BoxNetAccessToken", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128));
                 };
             }
         }
@@ -725,17 +700,14 @@ namespace Utilities
                 {
                     String sData = m_RegistryManager.GetStringRegistryValue("BoxNetRefreshToken");
                     // The refresh token is decrypted with the same arguments as the setter below.
-                    String sReturn = m_UtilitiesManager.AESDecrypt(sData, "BoxNetRefreshToken", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
-                    return sReturn;
+                    return m_UtilitiesManager.AESDecrypt(sData, "BoxNetRefreshToken", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
                 }
             }
             set
             {
                 lock (m_DataManagerLock)
                 {
-                    String sData = value;
-                    String sReturn = m_UtilitiesManager.AESEncrypt(sData, "BoxNetRefreshToken", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128);
-                    m_RegistryManager.SetStringRegistryValue("BoxNetRefreshToken", sReturn);
+                    m_RegistryManager.SetStringRegistryValue("BoxNetRefreshToken", m_UtilitiesManager.AESEncrypt(value, "BoxNetRefreshToken", "ObrefenPrint", "SHA1", 2, "IV_PLACEHOLDER__", 128));
                 };
             }
         }
@@ -989,8 +961,7 @@ namespace Utilities
                 // This stores a time two days before now, in the current culture's default
                 // DateTime format. Whatever parses TrackingDate must use the same culture. For
                 // example, with en-US, a run on 3/10/2024 at 9:00 stores "3/8/2024 9:00:00 AM".
-                DateTime Yesterday = DateTime.Now.AddDays(-2);
-                TrackingDate = Yesterday.ToString();
+                TrackingDate = DateTime.Now.AddDays(-2).ToString();
             }
             m_UtilitiesManager.DebugLogMessage("SafeDataManager::SafeDataManager (Constructor): Exited");
         }

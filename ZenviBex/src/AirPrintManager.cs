@@ -5,7 +5,7 @@ using Utilities;
 namespace ZenviBex
 {
     /// <summary>
-    /// Class that implements utility methods.
+    /// Watches the AirPrint subfolder of the print job path for print jobs.
     /// </summary>
     class AirPrintManager
     {

@@ -9,7 +9,7 @@ using PrintJobSettings;
 namespace ZenviBex
 {
     /// <summary>
-    /// Class that implements BoxRESTManager
+    /// Class that polls Box for print jobs through BoxRESTManager
     /// </summary>
     public class BoxNetManager
     {
@@ -23,7 +23,7 @@ namespace ZenviBex
         private const string m_sTEMP_XEROXPRINT_FILE_PATH = "\\temp\\Obrefen\\Obrefen PrintBack";
         /// <summary>
         /// Appended to the roaming ApplicationData path; FinishInitialization creates this folder
-        /// and hands it to PrintDocument as the history log location.
+        /// and PollBoxNetForPrintJobs hands it to PrintDocument as the history log location.
         /// </summary>
         private const string m_sXEROXPRINT_HISTORY_PATH = "\\Obrefen PrintBack\\Box";
 
@@ -121,14 +121,11 @@ namespace ZenviBex
 
                     m_UtilitiesManager.DebugLogMessage("BoxNetManager::FinishInitialization: Set attachment folder path");
 
-                    String attachmentPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                    m_sBasePrintJobPath = attachmentPath + m_sTEMP_XEROXPRINT_FILE_PATH;
+                    m_sBasePrintJobPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + m_sTEMP_XEROXPRINT_FILE_PATH;
 
                     m_UtilitiesManager.DebugLogMessage("BoxNetManager::FinishInitialization: Set history log file path");
 
-                    String pathToHistoryFile = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-
-                    m_sHistoryLogPath = pathToHistoryFile + m_sXEROXPRINT_HISTORY_PATH;
+                    m_sHistoryLogPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + m_sXEROXPRINT_HISTORY_PATH;
 
                     m_UtilitiesManager.DebugLogMessage("BoxNetManager::FinishInitialization: call CreateDirectory(m_sHistoryLogPath)");
 
@@ -150,7 +147,7 @@ namespace ZenviBex
         }
 
         /// <summary>
-        /// Is the BoxManger Initialized?
+        /// Is the BoxNetManager Initialized?
         /// </summary>
         /// <returns></returns>
         public bool IsInitialized()
@@ -175,9 +172,9 @@ namespace ZenviBex
         /// Uploads into the print queue folder, passing the ID of the log file already there
         /// (empty when there is none). Exceptions are dropped without logging.
         /// </summary>
-        public void UpdateHistloryLog( String pathToHistoryLog )
+        public void UpdateHistoryLog( String pathToHistoryLog )
         {
-            m_UtilitiesManager.DebugLogMessage("BoxNetManager::UpdateHistloryLog: Enter");
+            m_UtilitiesManager.DebugLogMessage("BoxNetManager::UpdateHistoryLog: Enter");
             if ( m_oBoxRESTManager != null )
             {
                 try
@@ -195,7 +192,7 @@ namespace ZenviBex
                     e.HelpLink = "";
                 }
             }
-            m_UtilitiesManager.DebugLogMessage("BoxNetManager::UpdateHistloryLog: Exiting");
+            m_UtilitiesManager.DebugLogMessage("BoxNetManager::UpdateHistoryLog: Exiting");
         }
 
         /// <summary>
@@ -372,7 +369,7 @@ namespace ZenviBex
                     m_listener.BeginGetContext(ListenerCallback, m_listener);
 
                     // Construct redirect url
-                    String redirectURL = String.Format("https://www.box.com/api/oauth2/authorize?");
+                    String redirectURL = "https://www.box.com/api/oauth2/authorize?";
                     redirectURL += "response_type=code";
                     redirectURL += "&client_id=" + API_KEY;
                     redirectURL += "&redirect_uri=" + redirect_uri;
@@ -425,7 +422,7 @@ namespace ZenviBex
 
         /// <summary>
         /// Find "Obrefen PrintBack" folder ID and "Print Queue" ID.
-        /// If folder doesn"t exist, Create one and retrieve the ID. 
+        /// If folder doesn't exist, Create one and retrieve the ID. 
         /// </summary>
         private void GetFolderIDs()
         {
@@ -696,7 +693,7 @@ namespace ZenviBex
                             {
                                 // The callbacks are set before PrintDocument so the print manager can
                                 // upload this job's copies and history.
-                                m_PrintManager.SetBoxNetHistoryLogCallback( new BoxUpdateHistoryLogDelegateMethod(UpdateHistloryLog) );
+                                m_PrintManager.SetBoxNetHistoryLogCallback( new BoxUpdateHistoryLogDelegateMethod(UpdateHistoryLog) );
                                 m_PrintManager.SetBoxNetCopyDocumentsCallback (new BoxCopyDocumentsDelegateMethod(CopyDocumentToBox));
                                 m_PrintManager.PrintDocument( printJob.jobBasePath, printJob.documentName, m_sHistoryLogPath, false );
 

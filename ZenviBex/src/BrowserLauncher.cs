@@ -9,9 +9,9 @@ namespace ZenviBex
 
         private BoxNetManager m_oBoxNetManager;
 
-        public BrowserLauncher( BoxNetManager oBoxNetmanager)
+        public BrowserLauncher( BoxNetManager oBoxNetManager)
         {
-            m_oBoxNetManager = oBoxNetmanager;
+            m_oBoxNetManager = oBoxNetManager;
         }
 
         /// <summary>
@@ -22,11 +22,11 @@ namespace ZenviBex
         private String GetDefaultBrowserPath()
         {
             String iePath = null;
-            const string userChoice = @"htmlfile\shell\open\command";
+            const string htmlFileOpenCommandKey = @"htmlfile\shell\open\command";
             try
             {
                 
-                using (RegistryKey iesKey = Registry.ClassesRoot.OpenSubKey(userChoice, false))
+                using (RegistryKey iesKey = Registry.ClassesRoot.OpenSubKey(htmlFileOpenCommandKey, false))
                 {
                     String value = (String)iesKey.GetValue(null, null);
                     iePath = value.Split('"')[1];
@@ -98,7 +98,7 @@ namespace ZenviBex
         private bool IsProcessOpen(int procID)
         {
 
-            int bCount = 0;
+            int iCount = 0;
             int totalProc = 0;
             try
             {
@@ -108,7 +108,7 @@ namespace ZenviBex
                     totalProc++;
 
                     if (proc.Id == procID)
-                        bCount = bCount + 1;
+                        iCount = iCount + 1;
 
                 }
             }
@@ -118,7 +118,7 @@ namespace ZenviBex
                 e.HelpLink = "";
             }
 
-            if (bCount > 0)
+            if (iCount > 0)
                 return true;
             else
                 return false;

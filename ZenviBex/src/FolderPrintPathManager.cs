@@ -147,7 +147,7 @@ namespace ZenviBex
         }
         /*
         * Method:       private void CheckForExistingPrintJobs()
-        * Description:  This function checks for exiting files in the print folder. The files can be left over from a previous run.
+        * Description:  This function checks for existing files in the print folder. The files can be left over from a previous run.
         * Parameters:   None
         * Returns:      NONE
         */

@@ -207,9 +207,9 @@ namespace ZenviBex
             System.Windows.Forms.MenuItem mnuCancel = new System.Windows.Forms.MenuItem();
             
             System.Windows.Forms.MenuItem[] menuItems = new System.Windows.Forms.MenuItem[] { mnuPrint, mnuCancel };
-            System.Windows.Forms.ContextMenu contextMenu_XFM = new System.Windows.Forms.ContextMenu();
+            System.Windows.Forms.ContextMenu contextMenu = new System.Windows.Forms.ContextMenu();
 
-            contextMenu_XFM.MenuItems.AddRange(menuItems);
+            contextMenu.MenuItems.AddRange(menuItems);
 
             mnuPrint.Index = 0;
             mnuPrint.Text = m_oStringLoader.GetString("IDS_HOLD_PRINT_PRINT_MY_JOBS");
@@ -221,7 +221,7 @@ namespace ZenviBex
 
             // Both the classic ContextMenu and the ContextMenuStrip are wired to the same
             // handlers, so either menu releases or cancels the same way.
-            notifyIcon1.ContextMenu = contextMenu_XFM;
+            notifyIcon1.ContextMenu = contextMenu;
             notifyIcon1.Text = m_oStringLoader.GetString("IDS_OBREFEN_PRINT_TITLE");
             notifyIcon1.BalloonTipTitle = m_oStringLoader.GetString("IDS_OBREFEN_PRINT_TITLE");
             notifyIcon1.BalloonTipText = m_oStringLoader.GetString("IDS_HOLD_PRINT_BALLOON_TIP_MESSAGE");

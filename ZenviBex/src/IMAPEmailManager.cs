@@ -67,7 +67,7 @@ namespace ZenviBex
             m_UtilitiesManager.DebugLogMessage("IMAPEmailManager::OpenConnection: Entered");
 
             // Settings from Configuration
-            m_ImapAccnt = m_DataManager.EmailAddressToPoll; //SPARK 10
+            m_ImapAccnt = m_DataManager.EmailAddressToPoll;
             m_ImapPsswd = m_DataManager.EmailPassword;
             m_PrintAttachmentPath = m_DataManager.PrintJobPath;
 
@@ -90,16 +90,16 @@ namespace ZenviBex
 
             if (m_oIMAPData.DoesDomainKeyExist(domain))
             {
-                string[] m_EmailImapSMTPHosts = m_oIMAPData.GetKnownIMAPHost(domain);
+                string[] m_EmailImapHosts = m_oIMAPData.GetKnownIMAPHost(domain);
                 int[] m_EmailImapPorts = m_oIMAPData.GetKnownIMAPPort(domain);
                 bool[] m_EmailImapSSLs = m_oIMAPData.GetKnownIMAPSSL(domain);
 
-                for (int j = 0; j < m_EmailImapSMTPHosts.Length; j++)
+                for (int j = 0; j < m_EmailImapHosts.Length; j++)
                 {
-                    if (CheckHostData(m_EmailImapSMTPHosts[j], m_EmailImapPorts[j], m_EmailImapSSLs[j]) == true)
+                    if (CheckHostData(m_EmailImapHosts[j], m_EmailImapPorts[j], m_EmailImapSSLs[j]) == true)
                     {
                         // Settings translated from IMAP for printing
-                        m_ImapHost = m_EmailImapSMTPHosts[j];
+                        m_ImapHost = m_EmailImapHosts[j];
                         m_ImapPortNum = m_EmailImapPorts[j];
                         m_ImapUseSSL = m_EmailImapSSLs[j];
                         m_UtilitiesManager.DebugLogMessage("IMAPEmailManager::OpenConnection: Exited");
@@ -271,8 +271,7 @@ namespace ZenviBex
                                         {
                                             if (bodyPart.ContentEncoding == BodyPartEncoding.BASE64)
                                             {
-                                                String strBase64 = bodyPart.Data;
-                                                Byte[] charData = System.Convert.FromBase64String(strBase64);
+                                                Byte[] charData = System.Convert.FromBase64String(bodyPart.Data);
                                                 toDOS.Write(charData, 0, charData.Length);
                                                 toDOS.Close();
                                             }

@@ -194,7 +194,7 @@ namespace ZenviBex
                 if (null != m_oClient)
                 {
 
-                    // Do we need to register the job applciation again.
+                    // Do we need to register the job application again.
                     if (m_DataManager.MobilePrintAuthChanged)
                     {
                         string authResult = m_DataManager.MobilePrintResult;
@@ -225,13 +225,12 @@ namespace ZenviBex
                                 }
                                 String jobFileName = GetFileName(command);
                                 String jobFilePath = dir + "\\" + jobFileName;
-                                byte[] jobPdfBytes = m_oClient.GetDocument(((WorkerCommand)command).CommandId);
+                                byte[] jobPdfBytes = m_oClient.GetDocument(command.CommandId);
                                 File.WriteAllBytes(jobFilePath, jobPdfBytes);
 
                                 String ticket = command.PrintOptions;
-                                System.Text.Encoding encoding = new System.Text.UTF8Encoding();
-                                File.WriteAllBytes(jobFilePath + "." + "ticket", encoding.GetBytes(ticket));
-                                m_PrintManager.PrintDocument(dir, jobFileName, ((WorkerCommand)command).CommandId.ToString(), false);
+                                File.WriteAllBytes(jobFilePath + "." + "ticket", new System.Text.UTF8Encoding().GetBytes(ticket));
+                                m_PrintManager.PrintDocument(dir, jobFileName, command.CommandId.ToString(), false);
 
                                 // pause for a little before retrieving next file.
                                 System.Threading.Thread.Sleep(5000);
@@ -354,12 +353,12 @@ namespace ZenviBex
             m_UtilitiesManager.DebugLogMessage("MobilePrintManager::GetFileName: Entering");
             m_UtilitiesManager.DebugLogMessage("MobilePrintManager::GetFileName: command Values:");
 
-            m_UtilitiesManager.DebugLogMessage("MobilePrintManager::GetFileName: \tCommandId = {0}", ((WorkerCommand)command).CommandId);
+            m_UtilitiesManager.DebugLogMessage("MobilePrintManager::GetFileName: \tCommandId = {0}", command.CommandId);
             m_UtilitiesManager.DebugLogMessage("MobilePrintManager::GetFileName: \tDisplayName = {0}", command.DisplayName);
             m_UtilitiesManager.DebugLogMessage("MobilePrintManager::GetFileName: \tMimeType = {0}", command.MimeType);
             m_UtilitiesManager.DebugLogMessage("MobilePrintManager::GetFileName: \tPrintOptions = \r\n{0}", command.PrintOptions);
             m_UtilitiesManager.DebugLogMessage("MobilePrintManager::GetFileName: \tQueueName = {0}", command.QueueName);
-            m_UtilitiesManager.DebugLogMessage("MobilePrintManager::GetFileName: \tRegistrationId = {0}", ((WorkerCommand)command).RegistrationId);
+            m_UtilitiesManager.DebugLogMessage("MobilePrintManager::GetFileName: \tRegistrationId = {0}", command.RegistrationId);
 
             String fileName = command.DisplayName;
             fileName = GetFileNameWithoutExtension(fileName);
@@ -380,12 +379,12 @@ namespace ZenviBex
             try
             {
                 if (Type.GetType("Mono.Runtime") != null) throw new PlatformNotSupportedException(); // no COM on Mono: activation would end the process
-                Guid _Application = new Guid("000209FF-0000-0000-C000-000000000046");
-                Microsoft.Office.Interop.Word.Application objWord = (Microsoft.Office.Interop.Word.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(_Application));
+                Guid applicationClsid = new Guid("000209FF-0000-0000-C000-000000000046");
+                Microsoft.Office.Interop.Word.Application objWord = (Microsoft.Office.Interop.Word.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(applicationClsid));
 
                 objWord.Visible = false;
 
-                version = float.Parse(objWord.Version.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                version = float.Parse(objWord.Version, System.Globalization.CultureInfo.InvariantCulture);
                 ((Microsoft.Office.Interop.Word._Application)objWord).Quit(ref oMissing, ref oMissing, ref oMissing);
             }
             catch (Exception e)
@@ -405,12 +404,12 @@ namespace ZenviBex
             try
             {
                 if (Type.GetType("Mono.Runtime") != null) throw new PlatformNotSupportedException(); // no COM on Mono: activation would end the process
-                Guid _Application = new Guid("00024500-0000-0000-C000-000000000046");
-                Microsoft.Office.Interop.Excel.Application objExcel = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(_Application));
+                Guid applicationClsid = new Guid("00024500-0000-0000-C000-000000000046");
+                Microsoft.Office.Interop.Excel.Application objExcel = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(applicationClsid));
 
                 objExcel.Visible = false;
 
-                version = float.Parse(objExcel.Version.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                version = float.Parse(objExcel.Version, System.Globalization.CultureInfo.InvariantCulture);
                 objExcel.Quit();
             }
             catch (Exception e)
@@ -458,15 +457,15 @@ namespace ZenviBex
                 bool isOpenPowerPoint = IsProcessOpen();
 
                 if (Type.GetType("Mono.Runtime") != null) throw new PlatformNotSupportedException(); // no COM on Mono: activation would end the process
-                Guid _Application = new Guid("91493441-5A91-11CF-8700-00AA0060263B");
-                Microsoft.Office.Interop.PowerPoint.Application objPowerPoint = (Microsoft.Office.Interop.PowerPoint.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(_Application));
+                Guid applicationClsid = new Guid("91493441-5A91-11CF-8700-00AA0060263B");
+                Microsoft.Office.Interop.PowerPoint.Application objPowerPoint = (Microsoft.Office.Interop.PowerPoint.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(applicationClsid));
 
                 if (!isOpenPowerPoint)
                 {
                     objPowerPoint.WindowState = Microsoft.Office.Interop.PowerPoint.PpWindowState.ppWindowMinimized;
                 }
 
-                version = float.Parse(objPowerPoint.Version.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                version = float.Parse(objPowerPoint.Version, System.Globalization.CultureInfo.InvariantCulture);
                 objPowerPoint.Quit();
             }
             catch (Exception e)
@@ -486,7 +485,6 @@ namespace ZenviBex
             registration.Name = "PrintBack Client";
             registration.Queues = new List<LocalQueue>();
 
-            LocalQueue queue = new LocalQueue();
             registration.Queues.Add(new MobilePrintAPI.LocalQueue
             {
                 Name = "PrintBack Queue",

@@ -21,7 +21,7 @@ namespace ZenviBex
     {
         private SafeDataManager m_oDataManager;
         private MobilePrintManager.MobilePrintUpdateStatusDelegateMethod m_MobilePrintUpdateStatusCallback;
-        private BoxNetManager.BoxUpdateHistoryLogDelegateMethod m_mBoxNet_UpdateHistloryLogCallback;
+        private BoxNetManager.BoxUpdateHistoryLogDelegateMethod m_BoxNetUpdateHistoryLogCallback;
         private StringResourceLoader.StringLoader m_oStringLoader;
         /// <summary>
         /// Resolved once per instance so that every line break in the log blocks and email bodies
@@ -66,7 +66,7 @@ namespace ZenviBex
         /// </summary>
         public void SetBoxNetHistoryLogCallback(BoxNetManager.BoxUpdateHistoryLogDelegateMethod callback)
         {
-            this.m_mBoxNet_UpdateHistloryLogCallback = callback;
+            this.m_BoxNetUpdateHistoryLogCallback = callback;
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace ZenviBex
                     // to have no trailing backslash, or the path would contain a doubled
                     // separator.
                     string sStatusLogName = sSendStatusTo + @"\" + m_oStringLoader.GetString("IDS_OBREFEN_PRINT_LOG_NAME");
-                    string sSeperator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
+                    string sSeparator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
                     // Uses a 12-hour clock with an AM/PM suffix, and dashes and an underscore
                     // instead of slashes and colons. The text follows the current culture, so the
                     // AM/PM suffix can vary by locale.
@@ -127,20 +127,20 @@ namespace ZenviBex
                     // Each block is framed by the divider on both ends. The divider is also passed
                     // to LogMessage, so block boundaries in the file depend on this layout staying
                     // the same.
-                    string sAll = sSeperator + m_sNewLine +
+                    string sAll = sSeparator + m_sNewLine +
                         sDate + m_sNewLine +
                         sSubject + m_sNewLine +
                         sMessage + m_sNewLine +
                         sSubmitted + m_sNewLine +
-                        sSeperator;
+                        sSeparator;
 
                     StatusLogManager oStatusLog = new StatusLogManager();
-                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeperator);
+                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeparator);
                     // The history callback runs only after LogMessage has returned, so the file it
                     // refers to already holds the new block.
-                    if (this.m_oDataManager.UseBoxNet && this.m_mBoxNet_UpdateHistloryLogCallback != null)
+                    if (this.m_oDataManager.UseBoxNet && this.m_BoxNetUpdateHistoryLogCallback != null)
                     {
-                        this.m_mBoxNet_UpdateHistloryLogCallback(sStatusLogName);
+                        this.m_BoxNetUpdateHistoryLogCallback(sStatusLogName);
                     }
                     // Returning here keeps a shared-folder job from also producing a mobile print
                     // update or an email.
@@ -191,7 +191,7 @@ namespace ZenviBex
 
                 // The agent sends as the mailbox it polls, using that mailbox's password, so the
                 // report goes back from the same address the user sent to.
-                oSMTPClient.SendEmail(m_oDataManager.EmailPassword, m_oDataManager.EmailAddressToPoll, sSendStatusTo, sSubject, sMessage); ;
+                oSMTPClient.SendEmail(m_oDataManager.EmailPassword, m_oDataManager.EmailAddressToPoll, sSendStatusTo, sSubject, sMessage);
             }
 
         }
@@ -207,7 +207,7 @@ namespace ZenviBex
                 if (sSendStatusTo != "")
                 {
                     string sStatusLogName = sSendStatusTo + @"\" + m_oStringLoader.GetString("IDS_OBREFEN_PRINT_LOG_NAME");
-                    string sSeperator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
+                    string sSeparator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
                     string sDate = string.Format("{0:MM-dd-yyyy_hh-mm-ss-tt}", DateTime.Now);
                     string sSubject = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_SUCCESS");
                     string sMessage = m_oStringLoader.GetString("IDS_STATUS_EMAIL_BODY_DOCUMENT_NAME");
@@ -219,17 +219,17 @@ namespace ZenviBex
                         sMessage += sCopiedTo;
                     }
 
-                    string sAll = sSeperator + m_sNewLine +
+                    string sAll = sSeparator + m_sNewLine +
                         sDate + m_sNewLine +
                         sSubject + m_sNewLine +
                         sMessage + m_sNewLine +
-                        sSeperator;
+                        sSeparator;
 
                     StatusLogManager oStatusLog = new StatusLogManager();
-                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeperator);
-                    if (this.m_oDataManager.UseBoxNet && this.m_mBoxNet_UpdateHistloryLogCallback != null)
+                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeparator);
+                    if (this.m_oDataManager.UseBoxNet && this.m_BoxNetUpdateHistoryLogCallback != null)
                     {
-                        this.m_mBoxNet_UpdateHistloryLogCallback(sStatusLogName);
+                        this.m_BoxNetUpdateHistoryLogCallback(sStatusLogName);
                     }
                     return;
                 }
@@ -290,17 +290,17 @@ namespace ZenviBex
                 {
                     // A location matching several prefixes is counted once, by the first branch
                     // that matches. Duplicate locations of the same kind produce duplicate lines.
-                    foreach (string sOuput in loOutputList)
+                    foreach (string sOutput in loOutputList)
                     {
-                        if (sOuput.Contains(m_sFILE))
+                        if (sOutput.Contains(m_sFILE))
                         {
                             sCopiedToStatusMessage += m_sNewLine + string.Format(m_oStringLoader.GetString("IDS_STATUS_EMAIL_BODY_COPIED_TO"), m_oStringLoader.GetString("IDS_DOWNLOADS"));
                         }
-                        else if (sOuput.Contains(m_sDROPBOX))
+                        else if (sOutput.Contains(m_sDROPBOX))
                         {
                             sCopiedToStatusMessage += m_sNewLine + string.Format(m_oStringLoader.GetString("IDS_STATUS_EMAIL_BODY_COPIED_TO"), "Dropbox");
                         }
-                        else if (sOuput.Contains(m_sBoxNet))
+                        else if (sOutput.Contains(m_sBoxNet))
                         {
                             sCopiedToStatusMessage += m_sNewLine + string.Format(m_oStringLoader.GetString("IDS_STATUS_EMAIL_BODY_COPIED_TO"), "Box");
                         }
@@ -322,7 +322,7 @@ namespace ZenviBex
                 if (sSendStatusTo != "")
                 {
                     string sStatusLogName = sSendStatusTo + @"\" + m_oStringLoader.GetString("IDS_OBREFEN_PRINT_LOG_NAME");
-                    string sSeperator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
+                    string sSeparator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
                     string sDate = string.Format("{0:MM-dd-yyyy_hh-mm-ss-tt}", DateTime.Now);
                     string sSubject = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_ERROR");
                     string sMessage = m_oStringLoader.GetString("IDS_STATUS_EMAIL_BODY_DOCUMENT_NAME");
@@ -330,18 +330,18 @@ namespace ZenviBex
                     string sSubmitted = m_oStringLoader.GetString("IDS_STATUS_EMAIL_BODY_SUBMITTED_TO");
                     sSubmitted = string.Format(sSubmitted, sPrinterName);
 
-                    string sAll = sSeperator + m_sNewLine +
+                    string sAll = sSeparator + m_sNewLine +
                         sDate + m_sNewLine +
                         sSubject + m_sNewLine +
                         sMessage + m_sNewLine +
                         sSubmitted + m_sNewLine +
-                        sSeperator;
+                        sSeparator;
 
                     StatusLogManager oStatusLog = new StatusLogManager();
-                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeperator);
-                    if (this.m_oDataManager.UseBoxNet && this.m_mBoxNet_UpdateHistloryLogCallback != null)
+                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeparator);
+                    if (this.m_oDataManager.UseBoxNet && this.m_BoxNetUpdateHistoryLogCallback != null)
                     {
-                        this.m_mBoxNet_UpdateHistloryLogCallback(sStatusLogName);
+                        this.m_BoxNetUpdateHistoryLogCallback(sStatusLogName);
                     }
                     return;
                 }
@@ -351,8 +351,8 @@ namespace ZenviBex
                 if (this.m_MobilePrintUpdateStatusCallback != null)
                 {
                     Guid oJobId = new Guid(sSendStatusTo);
-                    // Mobile print reports a generic print error as an invalid document with an
-                    // unknown reason. The other failures below report the job as canceled.
+                    // Mobile print reports a generic print error as a failed job with an unknown
+                    // reason, as do the other failures below, each with its own reason.
                     StatusReasonEnumList oReason = StatusReasonEnumList.Unknown;
                     StatusEnumList oStatus = StatusEnumList.Failed;
                     String sReason = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_ERROR");
@@ -377,7 +377,7 @@ namespace ZenviBex
                 // timeout report reuses this template with a different subject.
                 sMessage = string.Format(sMessage, sFileName, sPrinterName);
 
-                oSMTPClient.SendEmail(m_oDataManager.EmailPassword, m_oDataManager.EmailAddressToPoll, sSendStatusTo, sSubject, sMessage); ;
+                oSMTPClient.SendEmail(m_oDataManager.EmailPassword, m_oDataManager.EmailAddressToPoll, sSendStatusTo, sSubject, sMessage);
             }
         }
 
@@ -392,23 +392,23 @@ namespace ZenviBex
                 if (sSendStatusTo != "")
                 {
                     string sStatusLogName = sSendStatusTo + @"\" + m_oStringLoader.GetString("IDS_OBREFEN_PRINT_LOG_NAME");
-                    string sSeperator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
+                    string sSeparator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
                     string sDate = string.Format("{0:MM-dd-yyyy_hh-mm-ss-tt}", DateTime.Now);
                     string sSubject = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_ERROR");
                     string sMessage = m_oStringLoader.GetString("IDS_STATUS_EMAIL_BODY_ERROR_MARGINS");
                     sMessage = string.Format(sMessage, sFileName);
 
-                    string sAll = sSeperator + m_sNewLine +
+                    string sAll = sSeparator + m_sNewLine +
                         sDate + m_sNewLine +
                         sSubject + m_sNewLine +
                         sMessage + m_sNewLine +
-                        sSeperator;
+                        sSeparator;
 
                     StatusLogManager oStatusLog = new StatusLogManager();
-                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeperator);
-                    if (this.m_oDataManager.UseBoxNet && this.m_mBoxNet_UpdateHistloryLogCallback != null)
+                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeparator);
+                    if (this.m_oDataManager.UseBoxNet && this.m_BoxNetUpdateHistoryLogCallback != null)
                     {
-                        this.m_mBoxNet_UpdateHistloryLogCallback(sStatusLogName);
+                        this.m_BoxNetUpdateHistoryLogCallback(sStatusLogName);
                     }
                     return;
                 }
@@ -445,7 +445,7 @@ namespace ZenviBex
 
         /// <summary>
         /// A timeout is distinguished only by its subject line in the log and the email. In mobile
-        /// print it appears as a canceled job with the canceled reason.
+        /// print it appears as a failed job with the JobProcessingExcededAllowedTime reason.
         /// </summary>
         public void SendPrintTimeoutErrorNotification(string sFileName, string sSendStatusTo = "")
         {
@@ -456,23 +456,23 @@ namespace ZenviBex
                 if (sSendStatusTo != "")
                 {
                     string sStatusLogName = sSendStatusTo + @"\" + m_oStringLoader.GetString("IDS_OBREFEN_PRINT_LOG_NAME");
-                    string sSeperator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
+                    string sSeparator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
                     string sDate = string.Format("{0:MM-dd-yyyy_hh-mm-ss-tt}", DateTime.Now);
                     string sSubject = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_TIMEOUT");
                     string sMessage = m_oStringLoader.GetString("IDS_STATUS_EMAIL_BODY_ERROR");
                     sMessage = string.Format(sMessage, sFileName, sPrinterName);
 
-                    string sAll = sSeperator + m_sNewLine +
+                    string sAll = sSeparator + m_sNewLine +
                         sDate + m_sNewLine +
                         sSubject + m_sNewLine +
                         sMessage + m_sNewLine +
-                        sSeperator;
+                        sSeparator;
 
                     StatusLogManager oStatusLog = new StatusLogManager();
-                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeperator);
-                    if (this.m_oDataManager.UseBoxNet && this.m_mBoxNet_UpdateHistloryLogCallback != null)
+                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeparator);
+                    if (this.m_oDataManager.UseBoxNet && this.m_BoxNetUpdateHistoryLogCallback != null)
                     {
-                        this.m_mBoxNet_UpdateHistloryLogCallback(sStatusLogName);
+                        this.m_BoxNetUpdateHistoryLogCallback(sStatusLogName);
                     }
                     return;
                 }
@@ -509,7 +509,7 @@ namespace ZenviBex
 
         /// <summary>
         /// Used when no application on the agent can handle the document. In mobile print it is
-        /// reported with the no-compatible-app reason.
+        /// reported with the UnsupportedDocumentFormat reason.
         /// </summary>
         public void SendPrintErrorNoAppNotification(string sFileName, string sSendStatusTo = "")
         {
@@ -520,23 +520,23 @@ namespace ZenviBex
                 if (sSendStatusTo != "")
                 {
                     string sStatusLogName = sSendStatusTo + @"\" + m_oStringLoader.GetString("IDS_OBREFEN_PRINT_LOG_NAME");
-                    string sSeperator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
+                    string sSeparator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
                     string sDate = string.Format("{0:MM-dd-yyyy_hh-mm-ss-tt}", DateTime.Now);
                     string sSubject = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_ERROR");
                     string sMessage = m_oStringLoader.GetString("IDS_STATUS_EMAIL_BODY_ERROR_NO_APP");
                     sMessage = string.Format(sMessage, sFileName);
 
-                    string sAll = sSeperator + m_sNewLine +
+                    string sAll = sSeparator + m_sNewLine +
                         sDate + m_sNewLine +
                         sSubject + m_sNewLine +
                         sMessage + m_sNewLine +
-                        sSeperator;
+                        sSeparator;
 
                     StatusLogManager oStatusLog = new StatusLogManager();
-                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeperator);
-                    if (this.m_oDataManager.UseBoxNet && this.m_mBoxNet_UpdateHistloryLogCallback != null)
+                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeparator);
+                    if (this.m_oDataManager.UseBoxNet && this.m_BoxNetUpdateHistoryLogCallback != null)
                     {
-                        this.m_mBoxNet_UpdateHistloryLogCallback(sStatusLogName);
+                        this.m_BoxNetUpdateHistoryLogCallback(sStatusLogName);
                     }
                     return;
                 }
@@ -583,23 +583,23 @@ namespace ZenviBex
                 if (sSendStatusTo != "")
                 {
                     string sStatusLogName = sSendStatusTo + @"\" + m_oStringLoader.GetString("IDS_OBREFEN_PRINT_LOG_NAME");
-                    string sSeperator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
+                    string sSeparator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
                     string sDate = string.Format("{0:MM-dd-yyyy_hh-mm-ss-tt}", DateTime.Now);
                     string sSubject = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_ERROR");
                     string sMessage = m_oStringLoader.GetString("IDS_STATUS_EMAIL_BODY_INCORRECT_SERIVCE_PASSWORD");
                     sMessage = string.Format(sMessage, sIncorrectServicePassword);
 
-                    string sAll = sSeperator + m_sNewLine +
+                    string sAll = sSeparator + m_sNewLine +
                         sDate + m_sNewLine +
                         sSubject + m_sNewLine +
                         sMessage + m_sNewLine +
-                        sSeperator;
+                        sSeparator;
 
                     StatusLogManager oStatusLog = new StatusLogManager();
-                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeperator);
-                    if (this.m_oDataManager.UseBoxNet && this.m_mBoxNet_UpdateHistloryLogCallback != null)
+                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeparator);
+                    if (this.m_oDataManager.UseBoxNet && this.m_BoxNetUpdateHistoryLogCallback != null)
                     {
-                        this.m_mBoxNet_UpdateHistloryLogCallback(sStatusLogName);
+                        this.m_BoxNetUpdateHistoryLogCallback(sStatusLogName);
                     }
                     return;
                 }
@@ -630,7 +630,7 @@ namespace ZenviBex
                 string sMessage = m_oStringLoader.GetString("IDS_STATUS_EMAIL_BODY_INCORRECT_SERIVCE_PASSWORD");
                 sMessage = string.Format(sMessage, sIncorrectServicePassword);
 
-                oSMTPClient.SendEmail(m_oDataManager.EmailPassword, m_oDataManager.EmailAddressToPoll, sSendStatusTo, sSubject, sMessage); ;
+                oSMTPClient.SendEmail(m_oDataManager.EmailPassword, m_oDataManager.EmailAddressToPoll, sSendStatusTo, sSubject, sMessage);
             }
         }
 
@@ -645,23 +645,23 @@ namespace ZenviBex
                 if (sSendStatusTo != "")
                 {
                     string sStatusLogName = sSendStatusTo + @"\" + m_oStringLoader.GetString("IDS_OBREFEN_PRINT_LOG_NAME");
-                    string sSeperator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
+                    string sSeparator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
                     string sDate = string.Format("{0:MM-dd-yyyy_hh-mm-ss-tt}", DateTime.Now);
                     string sSubject = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_ERROR");
                     string sMessage = m_oStringLoader.GetString("IDS_UNSUPPORTED_PRINT_DOCUMENT");
                     sMessage = string.Format(sMessage, sFileName, m_oStringLoader.GetString("IDS_WEBSITE"));
 
-                    string sAll = sSeperator + m_sNewLine +
+                    string sAll = sSeparator + m_sNewLine +
                         sDate + m_sNewLine +
                         sSubject + m_sNewLine +
                         sMessage + m_sNewLine +
-                        sSeperator;
+                        sSeparator;
 
                     StatusLogManager oStatusLog = new StatusLogManager();
-                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeperator);
-                    if (this.m_oDataManager.UseBoxNet && this.m_mBoxNet_UpdateHistloryLogCallback != null)
+                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeparator);
+                    if (this.m_oDataManager.UseBoxNet && this.m_BoxNetUpdateHistoryLogCallback != null)
                     {
-                        this.m_mBoxNet_UpdateHistloryLogCallback(sStatusLogName);
+                        this.m_BoxNetUpdateHistoryLogCallback(sStatusLogName);
                     }
                     return;
                 }
@@ -701,7 +701,7 @@ namespace ZenviBex
 
         /// <summary>
         /// Follows the same routing as the unsupported-document report but uses its own template.
-        /// Mobile print gets the unknown-error reason instead of no-compatible-app.
+        /// Mobile print gets the Unknown reason instead of UnsupportedDocumentFormat.
         /// </summary>
         public void SendUnsupportedPrintJobNotification(string sFileName, string sSendStatusTo = "")
         {
@@ -710,23 +710,23 @@ namespace ZenviBex
                 if (sSendStatusTo != "")
                 {
                     string sStatusLogName = sSendStatusTo + @"\" + m_oStringLoader.GetString("IDS_OBREFEN_PRINT_LOG_NAME");
-                    string sSeperator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
+                    string sSeparator = m_oStringLoader.GetString("IDS_LOG_DIVIDER");
                     string sDate = string.Format("{0:MM-dd-yyyy_hh-mm-ss-tt}", DateTime.Now);
                     string sSubject = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_ERROR");
                     string sMessage = m_oStringLoader.GetString("IDS_UNSUPPORTED_PRINT_JOB");
                     sMessage = string.Format(sMessage, sFileName, m_oStringLoader.GetString("IDS_WEBSITE"));
 
-                    string sAll = sSeperator + m_sNewLine +
+                    string sAll = sSeparator + m_sNewLine +
                         sDate + m_sNewLine +
                         sSubject + m_sNewLine +
                         sMessage + m_sNewLine +
-                        sSeperator;
+                        sSeparator;
 
                     StatusLogManager oStatusLog = new StatusLogManager();
-                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeperator);
-                    if (this.m_oDataManager.UseBoxNet && this.m_mBoxNet_UpdateHistloryLogCallback != null)
+                    oStatusLog.LogMessage(sStatusLogName, sAll, sSeparator);
+                    if (this.m_oDataManager.UseBoxNet && this.m_BoxNetUpdateHistoryLogCallback != null)
                     {
-                        this.m_mBoxNet_UpdateHistloryLogCallback(sStatusLogName);
+                        this.m_BoxNetUpdateHistoryLogCallback(sStatusLogName);
                     }
                     return;
                 }

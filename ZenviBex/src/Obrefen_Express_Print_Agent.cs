@@ -81,8 +81,7 @@ namespace ZenviBex
             }
 
 
-            System.Reflection.Assembly executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-            string currentVersion = executingAssembly.GetName().Version.ToString();
+            string currentVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
 			if (IsProcessOpen())
 			{
@@ -98,8 +97,8 @@ namespace ZenviBex
 				if (iAction == 1)
 				{
 					string sMessageBox = m_oStringLoader.GetString("IDS_DIALOG_MESSAGE_AGENT_ALREADY_RUNNING");
-					int mReplaceIndex = sMessageBox.IndexOf("xxx");
-					string sCompleteMessageBox = sMessageBox.Substring(0, mReplaceIndex) + currentVersion + sMessageBox.Substring(mReplaceIndex + 3);
+					int iReplaceIndex = sMessageBox.IndexOf("xxx");
+					string sCompleteMessageBox = sMessageBox.Substring(0, iReplaceIndex) + currentVersion + sMessageBox.Substring(iReplaceIndex + 3);
 					MessageBox.Show(sCompleteMessageBox, m_oStringLoader.GetString("IDS_OBREFEN_PRINT_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 				}
 			}
@@ -108,8 +107,8 @@ namespace ZenviBex
 				if (iAction == 1)
 				{
 					string sMessageBox = m_oStringLoader.GetString("IDS_DIALOG_MESSAGE_AGENT_NOW_RUNNING");
-					int mReplaceIndex = sMessageBox.IndexOf("xxx");
-					string sCompleteMessageBox = sMessageBox.Substring(0, mReplaceIndex) + currentVersion + sMessageBox.Substring(mReplaceIndex + 3);
+					int iReplaceIndex = sMessageBox.IndexOf("xxx");
+					string sCompleteMessageBox = sMessageBox.Substring(0, iReplaceIndex) + currentVersion + sMessageBox.Substring(iReplaceIndex + 3);
 					MessageBox.Show(sCompleteMessageBox, m_oStringLoader.GetString("IDS_OBREFEN_PRINT_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 				}
 

@@ -138,9 +138,9 @@ namespace ZenviBex
         /// <param name="sHost"></param>
         /// <param name="iPort"></param>
         /// <param name="bSSL"></param>
-        /// <param name="sEmailAddres"></param>
+        /// <param name="sEmailAddress"></param>
         /// <param name="sPassword"></param>
-        private bool OpenHostConnection(string sHost, int iPort, bool bSSL, string sEmailAddres = null, string sPassword = null)
+        private bool OpenHostConnection(string sHost, int iPort, bool bSSL, string sEmailAddress = null, string sPassword = null)
         {
             if (m_UtilitiesManager != null)
             {
@@ -163,9 +163,9 @@ namespace ZenviBex
                     {
                         m_UtilitiesManager.DebugLogMessage("POPEmailManager::OpenHostConnection(): connection opened, attempting to authenticate");
                     }
-                    if (sEmailAddres != null && sPassword != null)
+                    if (sEmailAddress != null && sPassword != null)
                     {
-                        popClient.Authenticate(sEmailAddres, sPassword);
+                        popClient.Authenticate(sEmailAddress, sPassword);
                         // A count of -1 is treated as a failed login, so the session is closed
                         // before the next host is tried.
                         if (popClient.GetMessageCount() != -1)
@@ -263,7 +263,7 @@ namespace ZenviBex
 
                     bool bHasTicket = false;
                     bool bIsOK      = false;
-                    string sFilename = null;;
+                    string sFilename = null;
 
                     foreach( string file in files )
                     {
@@ -373,10 +373,10 @@ namespace ZenviBex
                         if (bodyPart.ContentFileName.Contains(m_sPRINT_TICKET_EXTENSION))
                         {
                             sFilename = bodyPart.ContentFileName;
-                            int sFileIndex = sFilename.LastIndexOf(m_sPRINT_TICKET_EXTENSION);
+                            int iFileIndex = sFilename.LastIndexOf(m_sPRINT_TICKET_EXTENSION);
                             // For "report.pdf.ticket" this gives "report.pdf", the document the
                             // ticket refers to. The last ticket attachment in the message wins.
-                            sFilename = sFilename.Substring(0, sFileIndex);
+                            sFilename = sFilename.Substring(0, iFileIndex);
 
                             // Flag the ticket as a tmp - this ticket has some trailing garbage which will prevent the parsing of it.
                             destinationPath += ".tmp";

@@ -26,8 +26,8 @@ namespace ZenviBex
         private HoldPrintManager m_oHoldPrintManager;
 
         private MobilePrintManager.MobilePrintUpdateStatusDelegateMethod m_MobilePrintUpdateStatusCallback;
-        private BoxNetManager.BoxUpdateHistoryLogDelegateMethod m_mBoxNet_UpdateHistloryLogCallback;
-        private BoxNetManager.BoxCopyDocumentsDelegateMethod m_mBoxNet_CopyDocumentsCallback;
+        private BoxNetManager.BoxUpdateHistoryLogDelegateMethod m_BoxNetUpdateHistoryLogCallback;
+        private BoxNetManager.BoxCopyDocumentsDelegateMethod m_BoxNetCopyDocumentsCallback;
 
         private String m_sDownloadsPath = (Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Downloads");
         private String m_sInstallPath;
@@ -77,12 +77,12 @@ namespace ZenviBex
 
         public void SetBoxNetHistoryLogCallback(BoxNetManager.BoxUpdateHistoryLogDelegateMethod callback)
         {
-            m_mBoxNet_UpdateHistloryLogCallback = callback;
+            m_BoxNetUpdateHistoryLogCallback = callback;
         }
 
         public void SetBoxNetCopyDocumentsCallback(BoxNetManager.BoxCopyDocumentsDelegateMethod callback)
         {
-            m_mBoxNet_CopyDocumentsCallback = callback;
+            m_BoxNetCopyDocumentsCallback = callback;
         }
 
         public void CancelJob(String sDestPath, String sFileName)
@@ -111,7 +111,7 @@ namespace ZenviBex
                     NotificationManager oNotificationManager = new NotificationManager(m_oDataManager);
                     if (m_oDataManager.UseBoxNet)
                     {
-                        oNotificationManager.SetBoxNetHistoryLogCallback(m_mBoxNet_UpdateHistloryLogCallback);
+                        oNotificationManager.SetBoxNetHistoryLogCallback(m_BoxNetUpdateHistoryLogCallback);
                     }
                     if (m_oDataManager.UseMobilePrint)
                     {
@@ -203,7 +203,7 @@ namespace ZenviBex
                     NotificationManager oNotificationManager = new NotificationManager(m_oDataManager);
                     if (m_oDataManager.UseBoxNet)
                     {
-                        oNotificationManager.SetBoxNetHistoryLogCallback(m_mBoxNet_UpdateHistloryLogCallback);
+                        oNotificationManager.SetBoxNetHistoryLogCallback(m_BoxNetUpdateHistoryLogCallback);
                     }
                     if (m_oDataManager.UseMobilePrint)
                     {
@@ -267,7 +267,7 @@ namespace ZenviBex
                     NotificationManager oNotificationManager = new NotificationManager(m_oDataManager);
                     if (m_oDataManager.UseBoxNet)
                     {
-                        oNotificationManager.SetBoxNetHistoryLogCallback(m_mBoxNet_UpdateHistloryLogCallback);
+                        oNotificationManager.SetBoxNetHistoryLogCallback(m_BoxNetUpdateHistoryLogCallback);
                     }
                     if (m_oDataManager.UseMobilePrint)
                     {
@@ -295,7 +295,7 @@ namespace ZenviBex
                         NotificationManager oNotificationManager = new NotificationManager(m_oDataManager);
                         if (m_oDataManager.UseBoxNet)
                         {
-                            oNotificationManager.SetBoxNetHistoryLogCallback(m_mBoxNet_UpdateHistloryLogCallback);
+                            oNotificationManager.SetBoxNetHistoryLogCallback(m_BoxNetUpdateHistoryLogCallback);
                         }
                         if (m_oDataManager.UseMobilePrint)
                         {
@@ -463,11 +463,11 @@ namespace ZenviBex
                             String sBoxFolderName = sItem.Substring(sItem.LastIndexOf('/') + 1);
                             if (sBoxFolderName.Equals("Documents"))
                             {
-                                m_mBoxNet_CopyDocumentsCallback(sSourcePath + "\\" + sFileName, false);
+                                m_BoxNetCopyDocumentsCallback(sSourcePath + "\\" + sFileName, false);
                             }
                             else
                             {
-                                m_mBoxNet_CopyDocumentsCallback(sSourcePath + "\\" + sFileName, true);
+                                m_BoxNetCopyDocumentsCallback(sSourcePath + "\\" + sFileName, true);
                             }
                         }
                     }
@@ -479,7 +479,7 @@ namespace ZenviBex
                     NotificationManager oNotificationManager = new NotificationManager(m_oDataManager, oJobSettings);
                     if (m_oDataManager.UseBoxNet)
                     {
-                        oNotificationManager.SetBoxNetHistoryLogCallback(m_mBoxNet_UpdateHistloryLogCallback);
+                        oNotificationManager.SetBoxNetHistoryLogCallback(m_BoxNetUpdateHistoryLogCallback);
                     }
                     if (m_oDataManager.UseMobilePrint)
                     {
@@ -638,7 +638,7 @@ namespace ZenviBex
             PrintThread oPrintThread = new PrintThread(m_oDataManager, oDocumentNativeApplicationInfos.Length, oDocumentNativeApplicationInfos, DestPath, SzFileName, m_PrintImageLock, oJobSettings);
             if (m_oDataManager.UseBoxNet)
             {
-                oPrintThread.SetBoxNetHistoryLogCallback(m_mBoxNet_UpdateHistloryLogCallback);
+                oPrintThread.SetBoxNetHistoryLogCallback(m_BoxNetUpdateHistoryLogCallback);
             }
             if (m_oDataManager.UseMobilePrint)
             {
@@ -672,11 +672,10 @@ namespace ZenviBex
 
             String sPrinterPathTemp = sDBLQUOTE + m_sInstallPath + m_sEXECUTABLE_FILE_NAME_WORD_PRINTER + sDBLQUOTE;
             String sPrinterPath03Temp = sDBLQUOTE + m_sInstallPath + m_sEXECUTABLE_FILE_NAME_WORD03_PRINTER + sDBLQUOTE;
-            String sWordpadPathTemp = m_sEXECUTABLE_FILE_NAME_WORDPAD;
 
             String sPrinterPath = sDBLQUOTE + sPrinterPathTemp + sDBLQUOTE;
             String sPrinterPath03 = sDBLQUOTE + sPrinterPath03Temp + sDBLQUOTE;
-            String sWordpadPath = sDBLQUOTE + sWordpadPathTemp + sDBLQUOTE;
+            String sWordpadPath = sDBLQUOTE + m_sEXECUTABLE_FILE_NAME_WORDPAD + sDBLQUOTE;
 
             DocumentNativeApplicationInfo[] oDocumentNativeApplicationInfos = new DocumentNativeApplicationInfo[3];
 
@@ -701,7 +700,7 @@ namespace ZenviBex
             PrintThread oPrintThread = new PrintThread(m_oDataManager, oDocumentNativeApplicationInfos.Length, oDocumentNativeApplicationInfos, sDestPath, sFileName, m_PrintImageLock, oJobSettings);
             if (m_oDataManager.UseBoxNet)
             {
-                oPrintThread.SetBoxNetHistoryLogCallback(m_mBoxNet_UpdateHistloryLogCallback);
+                oPrintThread.SetBoxNetHistoryLogCallback(m_BoxNetUpdateHistoryLogCallback);
             }
             if (m_oDataManager.UseMobilePrint)
             {
@@ -754,7 +753,7 @@ namespace ZenviBex
             PrintThread oPrintThread = new PrintThread(m_oDataManager, oDocumentNativeApplicationInfos.Length, oDocumentNativeApplicationInfos, DestPath, FileName, m_PrintImageLock, oJobSettings);
             if (m_oDataManager.UseBoxNet)
             {
-                oPrintThread.SetBoxNetHistoryLogCallback(m_mBoxNet_UpdateHistloryLogCallback);
+                oPrintThread.SetBoxNetHistoryLogCallback(m_BoxNetUpdateHistoryLogCallback);
             }
             if (m_oDataManager.UseMobilePrint)
             {
@@ -807,7 +806,7 @@ namespace ZenviBex
             PrintThread oPrintThread = new PrintThread(m_oDataManager, oDocumentNativeApplicationInfos.Length, oDocumentNativeApplicationInfos, DestPath, FileName, m_PrintImageLock, oJobSettings);
             if (m_oDataManager.UseBoxNet)
             {
-                oPrintThread.SetBoxNetHistoryLogCallback(m_mBoxNet_UpdateHistloryLogCallback);
+                oPrintThread.SetBoxNetHistoryLogCallback(m_BoxNetUpdateHistoryLogCallback);
             }
             if (m_oDataManager.UseMobilePrint)
             {
@@ -859,7 +858,7 @@ namespace ZenviBex
             PrintThread oPrintThread = new PrintThread(m_oDataManager, oDocumentNativeApplicationInfos.Length, oDocumentNativeApplicationInfos, DestPath, FileName, m_PrintImageLock, oJobSettings);
             if (m_oDataManager.UseBoxNet)
             {
-                oPrintThread.SetBoxNetHistoryLogCallback(m_mBoxNet_UpdateHistloryLogCallback);
+                oPrintThread.SetBoxNetHistoryLogCallback(m_BoxNetUpdateHistoryLogCallback);
             }
             if (m_oDataManager.UseMobilePrint)
             {
@@ -904,7 +903,7 @@ namespace ZenviBex
             PrintThread oPrintThread = new PrintThread(m_oDataManager, oDocumentNativeApplicationInfos.Length, oDocumentNativeApplicationInfos, DestPath, FileName, m_PrintImageLock, oJobSettings);
             if (m_oDataManager.UseBoxNet)
             {
-                oPrintThread.SetBoxNetHistoryLogCallback(m_mBoxNet_UpdateHistloryLogCallback);
+                oPrintThread.SetBoxNetHistoryLogCallback(m_BoxNetUpdateHistoryLogCallback);
             }
             if (m_oDataManager.UseMobilePrint)
             {

@@ -26,10 +26,10 @@ namespace ZenviBex
         private const string m_sLOGFILE_PATH = "c:\\Obrefen\\ObrefenMobileLogs\\JobLogs";
 
         private MobilePrintManager.MobilePrintUpdateStatusDelegateMethod m_MobilePrintUpdateStatusCallback;
-        private BoxNetManager.BoxUpdateHistoryLogDelegateMethod m_mBoxNet_UpdateHistloryLogCallback;
+        private BoxNetManager.BoxUpdateHistoryLogDelegateMethod m_BoxNetUpdateHistoryLogCallback;
 
 
-        private object              m_AppicationLock;
+        private object              m_ApplicationLock;
         private string              m_FilePath;
         private string              m_sFileName;
         private string              m_DestPath;
@@ -42,19 +42,19 @@ namespace ZenviBex
         private DocumentNativeApplicationInfo[] m_DocNativeAppInfo;
         private int                             m_NumDocNativeApps;
 
-        public PrintThread( SafeDataManager oDataManager, int numApplilcaitons, DocumentNativeApplicationInfo[] docNativeAppInfo, string destPath, string fileName, 
+        public PrintThread( SafeDataManager oDataManager, int numApplications, DocumentNativeApplicationInfo[] docNativeAppInfo, string destPath, string fileName, 
                             object applicationLock, JobSettings oJobSettings)
         {
             m_oDataManager = oDataManager;
             m_oJobSettings = oJobSettings;
 	        m_sSendStatusTo = m_oJobSettings.GetReplyToAddress();
 
-            m_AppicationLock = applicationLock;
+            m_ApplicationLock = applicationLock;
             m_DestPath = destPath;
             m_sFileName = fileName;
             m_FilePath = destPath + "\\" + fileName;
             m_DocNativeAppInfo = docNativeAppInfo;
-            m_NumDocNativeApps = numApplilcaitons;
+            m_NumDocNativeApps = numApplications;
 
             // Change job file extension from the file extension to ".out"
             char[] sep = { '.' };
@@ -67,9 +67,7 @@ namespace ZenviBex
             // Example: "doc.pdf" gives "\doc.log", written under the fixed log directory.
             string sLogFileName = "\\" + sFilePathParts[0] + m_sLOGFILE_EXTENSION;
 
-            String sLogFilePath = m_sLOGFILE_PATH;
-
-            m_UtilitiesManager = new UtilitiesManager( sLogFilePath, sLogFileName );
+            m_UtilitiesManager = new UtilitiesManager( m_sLOGFILE_PATH, sLogFileName );
 
         }
 
@@ -80,7 +78,7 @@ namespace ZenviBex
 
         public void SetBoxNetHistoryLogCallback(BoxNetManager.BoxUpdateHistoryLogDelegateMethod callback)
         {
-            m_mBoxNet_UpdateHistloryLogCallback = callback;
+            m_BoxNetUpdateHistoryLogCallback = callback;
         }
 
         public void RunThread()
@@ -88,7 +86,7 @@ namespace ZenviBex
             m_UtilitiesManager.DebugLogMessage("PrintThread::RunThread: Entered");
             // Every PrintThread sharing this lock object runs its applications one job at a time.
             // The early return below leaves the lock normally.
-            lock (m_AppicationLock)
+            lock (m_ApplicationLock)
             {
                 bool bCancel = false;
                 FileStream outFileStream = null;
@@ -167,7 +165,7 @@ namespace ZenviBex
                                     // Setting j to 0 ends the copy loop. The outer loop still
                                     // moves on to the next application, and sFailureType keeps the
                                     // last reported failure.
-                                    j = 0; //to force the loop to terminatee
+                                    j = 0; //to force the loop to terminate
                                     sFailureType = sArgs[ 1 ];
                                     File.Delete( m_OutputFilePath );
                                     bRunning = false;
@@ -214,7 +212,7 @@ namespace ZenviBex
                 NotificationManager oNotificationManager = new NotificationManager( m_oDataManager, m_oJobSettings );
                 // Callbacks are attached only for services this agent is configured to use.
                 if (m_oDataManager.UseBoxNet)
-                    oNotificationManager.SetBoxNetHistoryLogCallback(m_mBoxNet_UpdateHistloryLogCallback);
+                    oNotificationManager.SetBoxNetHistoryLogCallback(m_BoxNetUpdateHistoryLogCallback);
                 if (m_oDataManager.UseMobilePrint)
                     oNotificationManager.SetMobilePrintUpdateStatusCallback(m_MobilePrintUpdateStatusCallback);
 

@@ -1,5 +1,5 @@
 // Stand-in for the Excel interop assembly (Microsoft.Office.Interop.Excel), at compile time only:
-// Excel is a host program that is not here. It holds what the Excel printer program (007) and the agent use.
+// Excel is a host program that is not here. It holds what the Excel printer program (JALLAVIK_Excel_Print) and the agent use.
 // Application is a COM class as in the real interop, so creating it goes through COM activation
 // and fails there when Excel is missing (on Mono, which has no COM, the process ends there).
 using System.Runtime.InteropServices;

@@ -1,6 +1,6 @@
 // Stand-in for the PowerPoint interop assembly (Microsoft.Office.Interop.PowerPoint), at compile
 // time only: PowerPoint is a host program that is not here. It holds what the PowerPoint printer
-// programs (009, 010) and the agent use. Application is a COM class as in the real interop, so creating it goes
+// programs (JALLAVIK_PowerPoint03_Print, JALLAVIK_PowerPoint_Print) and the agent use. Application is a COM class as in the real interop, so creating it goes
 // through COM activation and fails there when PowerPoint is missing (on Mono, which has no COM,
 // the process ends there).
 using System.Runtime.InteropServices;

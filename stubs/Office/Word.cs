@@ -1,5 +1,5 @@
 // Stand-in for the Word interop assembly (Microsoft.Office.Interop.Word), at compile time only:
-// Word is a host program that is not here. It holds what the Word printer program (014) and the agent use.
+// Word is a host program that is not here. It holds what the Word printer program (JALLAVIK_Word_Print) and the agent use.
 // Application is a COM class as in the real interop, so creating it goes through COM activation
 // and fails there when Word is missing (on Mono, which has no COM, the process ends there).
 using System.Collections;

@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Stand-in for the mobile-print cloud service that MobilePrintAPI (003) talks to: a plain HTTP
+"""Stand-in for the mobile-print cloud service that MobilePrintAPI talks to: a plain HTTP
 server on loopback, written from what MobilePrintClient sends and reads. It keeps its state in
 memory: the accounts it accepts, the sign-in sessions and tokens it issued, worker registrations,
 queued print commands with their documents and tickets, and the status updates it received.

@@ -76,19 +76,17 @@ namespace ZenviBex
 
                 BoxNetManager.m_BrowserProcess.Close();
                 BoxNetManager.m_BrowserProcess = null;
-
-                BoxNetManager.AbortListener();
-
-                m_oBoxNetManager.FinishAuthentication();
             }
 
             catch (Exception e)
             {
                 e.HelpLink = "";
-                // No browser, or one that ended before it was killed: the sign-in still ends.
-                BoxNetManager.AbortListener();
-                m_oBoxNetManager.FinishAuthentication();
             }
+
+            // Also with no browser, or one that ended before it was killed: the sign-in still ends.
+            BoxNetManager.AbortListener();
+
+            m_oBoxNetManager.FinishAuthentication();
         }
 
         /// <summary>

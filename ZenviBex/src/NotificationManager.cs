@@ -352,7 +352,7 @@ namespace ZenviBex
                 {
                     Guid oJobId = new Guid(sSendStatusTo);
                     // Mobile print reports a generic print error as a failed job with an unknown
-                    // reason, as do the other failures below, each with its own reason.
+                    // reason. The other failures below are reported as failed jobs too.
                     StatusReasonEnumList oReason = StatusReasonEnumList.Unknown;
                     StatusEnumList oStatus = StatusEnumList.Failed;
                     String sReason = m_oStringLoader.GetString("IDS_STATUS_EMAIL_SUBJECT_ERROR");
